@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Logs dot products to check operand order and the values used by the 0.96 facing threshold.
+/// </summary>
+public class RotationTest : MonoBehaviour {
+	public Transform _aim;
+	void Start () {
+		Vector3 dir = _aim.position - transform.position;
+		Vector3 tmp = dir.normalized;
+		Debug.Log(Vector3.Dot(tmp, transform.forward));
+		Debug.Log(Vector3.Dot(transform.forward, tmp));
+		Debug.Log(Vector3.Dot(tmp, tmp));
+		Debug.Log(Vector3.Dot(transform.forward, transform.up));
+	}
+	
+	void Update () {
+		
+	}
+}

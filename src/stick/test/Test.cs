@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using stick.utils;
+using stick.dao;
+using stick.ui;
+using stick.role;
+using UnityEngine.UI;
+using UnityEngine;
+
+namespace stick.test
+{
+    public class IRole
+    {
+        public RoleType _role_type;
+        public int SerializationId;
+    }
+
+    public class test : MonoBehaviour
+    {
+        // input
+        public InputField input_row;
+        public InputField input_col;
+        public Dropdown dropdown_type;
+
+        // wait to insert or remove type
+        RoleType curr_type;
+        readonly string[] role_names = {
+        "miner", "swordsman", "archer", "warrior", "wizard", "giant", "wizard_son", "archer_castle", "castle"
+    };
+
+        //queue
+        SoliderQueue queue = new SoliderQueue();
+
+        // Use this for initialization
+        void Start()
+        {
+            transform.Find("btn_insert").GetComponent<Button>().onClick.AddListener(() => { onBtnClick("insert"); });
+            transform.Find("btn_remove").GetComponent<Button>().onClick.AddListener(() => { onBtnClick("remove"); });
+            transform.Find("btn_display").GetComponent<Button>().onClick.AddListener(() => { onBtnClick("display"); });
+
+            dropdown_type.onValueChanged.AddListener(onDropdownChange);
+
+            List<string> opts = new List<string>();
+            // Only the first 7 names, miner through wizard_son, are offered; index i maps straight
+            // to RoleType i.
+            for (int i = 0; i < 7; ++i)
+                opts.Add(role_names[i]);
+
+            dropdown_type.AddOptions(opts);
+
+        }
+
+        void onBtnClick(string type)
+        {
+        }
+
+        public void onDropdownChange(int idx)
+        {
+            // Relies on the dropdown order matching RoleType's numeric values.
+            curr_type = (RoleType)idx;
+        }
+
+    }
+
+}
