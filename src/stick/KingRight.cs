@@ -200,7 +200,7 @@ namespace stick
                 // The sum leaves out some role types, so the side falls back to defence once these
                 // fighting types are all gone even if others remain.
                 if (_currInstruction == Instruction.Attack && (_soliders[RoleType.Wizard_son].Count + _soliders[RoleType.Swordsman].Count
-                    + _soliders[RoleType.Hammersman].Count + _soliders[RoleType.Madman].Count + _soliders[RoleType.Lancer].Count + _soliders[RoleType.Archer].Count < 1))
+                    + _soliders[RoleType.Giant].Count + _soliders[RoleType.Wizard].Count + _soliders[RoleType.Warrior].Count + _soliders[RoleType.Archer].Count < 1))
                 {
                     _currInstruction = Instruction.Defense;
                 }

@@ -1,6 +1,3 @@
-using com.zaldevex.utils;
-using stick.action;
-using stick.configure;
 using stick.dao;
 using stick.utils;
 using stick.weapon;
@@ -223,7 +220,7 @@ namespace stick.role{
             }
             LifeSteal = lifeSteal;
             DamageReduction = damageReduction;
-            // An attack-rate multiplier above 1 speeds up the animation. For the Archdon type it
+            // An attack-rate multiplier above 1 speeds up the animation. For the archer it
             // also fixes the bag multiplier at 2 and overrides the skill bonus; otherwise that
             // multiplier is fixed at 1.
             if (rate > 1)
@@ -231,7 +228,7 @@ namespace stick.role{
                 if(null != _animation){
                     _animation.speed = rate;
                 }
-                if (RoleType.Archdon == _role_type)
+                if (RoleType.Archer == _role_type)
                 {
                     bagCapacity = 2.0f;
                 }
@@ -241,7 +238,7 @@ namespace stick.role{
                 if( null != _animation){
                     _animation.speed = 1.0f;
                 }
-                if (RoleType.Archdon == _role_type)
+                if (RoleType.Archer == _role_type)
                 {
                     bagCapacity = 1f;
                 }
@@ -477,8 +474,8 @@ namespace stick.role{
         {
             _aim = aim;
             // Melee units beyond the attack line first move to 2 units inside it, then attack.
-            // Archdon units and castle archers attack from wherever they are.
-            if(Math.Abs(transform.position.x) > Math.Abs(attackLine) && RoleType.Archdon != _role_type && _role_type != RoleType.Archer_Castle)
+            // Archers and castle archers attack from wherever they are.
+            if(Math.Abs(transform.position.x) > Math.Abs(attackLine) && RoleType.Archer != _role_type && _role_type != RoleType.Archer_Castle)
             {
                 _pos = new Vector3(_king.isLeft ? attackLine + 2 : attackLine - 2,0, transform.position.z);
                 Status = RoleStatus.MoveTo;

@@ -1,13 +1,10 @@
-using com.zaldevex.utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using stick.weapon;
 using System;
-using stick.configure;
 using stick.dao;
 using stick.utils;
-using com.zaldevex.manager;
 
 namespace stick.role{
 

@@ -139,7 +139,7 @@ namespace stick.ui
 
         public void on_dialog_close_Callback(EDialogEvent type)
         {
-            if (EDialogEvent.EDialogEvent_Close == type)
+            if (EDialogEvent.Close == type)
             {
                 // Only the close event quits the application. Other dialog events are ignored.
                 Application.Quit();

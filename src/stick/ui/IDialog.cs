@@ -3,13 +3,6 @@ using UnityEngine;
 
 namespace stick.ui
 {
-    public enum EDialogEvent
-    {
-        EDialogEvent_Close
-    }
-
-    public delegate void DialogAction(EDialogEvent event_id);
-
     /// <summary>
     /// Base for dialogs. Listeners receive EDialogEvent values that subclasses raise through
     /// distributeEvent.

@@ -1,0 +1,195 @@
+// The typed commands of the example program: show, click, toggle, key, drag, wait, quit.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace stick.example
+{
+    public class Commands
+    {
+        readonly TextWriter output;
+
+        public Commands(TextWriter output)
+        {
+            this.output = output;
+        }
+
+        /// <summary>Runs one command line; every command but wait and quit then runs a frame.</summary>
+        public void Run(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#"))
+                return;
+            output.WriteLine("> " + line.Trim());
+            string rest = words.Length > 1 ? words[1].Trim() : string.Empty;
+            switch (words[0])
+            {
+                case "show":
+                    Show(rest);
+                    return;
+                case "click":
+                    Click(rest);
+                    break;
+                case "toggle":
+                    Toggle(rest);
+                    break;
+                case "key":
+                    Key(rest);
+                    return;
+                case "drag":
+                    Drag(rest);
+                    break;
+                case "wait":
+                    Program.Wait(Number(rest));
+                    return;
+                case "quit":
+                    Application.Quit();
+                    return;
+                default:
+                    output.WriteLine("unknown command: " + words[0] + " (show, click, toggle, key, drag, wait, quit)");
+                    return;
+            }
+            Engine.Frame(Program.FrameTime);
+        }
+
+        static float Number(string text)
+        {
+            return float.Parse(text, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>An active object by its path of names from a root, such as "Canvas/panel_main/btnStart".</summary>
+        public static GameObject Find(string path)
+        {
+            string[] parts = path.Split(new[] { '/' }, 2);
+            foreach (GameObject go in Engine.AllLiveObjects())
+            {
+                if (go.transform.parent != null || go.name != parts[0])
+                    continue;
+                Transform found = parts.Length > 1 ? go.transform.Find(parts[1]) : go.transform;
+                if (found != null && found.gameObject.activeInHierarchy)
+                    return found.gameObject;
+            }
+            return null;
+        }
+
+        GameObject FindOrSay(string path)
+        {
+            GameObject go = Find(path);
+            if (go == null)
+                output.WriteLine("no active object " + path);
+            return go;
+        }
+
+        static string PathOf(Transform t)
+        {
+            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        }
+
+        /// <summary>What a player would read: active texts, buttons and whether they can be pressed, toggles, labels.</summary>
+        void Show(string path)
+        {
+            var roots = new List<GameObject>();
+            if (path.Length > 0)
+            {
+                GameObject go = FindOrSay(path);
+                if (go == null)
+                    return;
+                roots.Add(go);
+            }
+            else
+            {
+                foreach (GameObject go in Engine.AllLiveObjects())
+                {
+                    if (go.transform.parent == null && go.activeInHierarchy)
+                        roots.Add(go);
+                }
+            }
+            foreach (GameObject root in roots)
+                ShowTree(root.transform);
+            foreach (var label in Engine.GuiLabels)
+                output.WriteLine("[label] " + label.Value);
+        }
+
+        void ShowTree(Transform t)
+        {
+            if (!t.gameObject.activeInHierarchy)
+                return;
+            string path = PathOf(t);
+            Text text = t.GetComponent<Text>();
+            if (text != null && text.isActiveAndEnabled && text.text.Length > 0)
+                output.WriteLine("[text] " + path + ": " + text.text.Replace("\n", " "));
+            Button button = t.GetComponent<Button>();
+            if (button != null && button.isActiveAndEnabled)
+                output.WriteLine("[button] " + path + (button.interactable ? string.Empty : " (disabled)"));
+            UnityEngine.UI.Toggle toggle = t.GetComponent<UnityEngine.UI.Toggle>();
+            if (toggle != null && toggle.isActiveAndEnabled)
+                output.WriteLine("[toggle] " + path + ": " + (toggle.isOn ? "on" : "off"));
+            foreach (Transform child in t)
+                ShowTree(child);
+        }
+
+        void Click(string path)
+        {
+            GameObject go = FindOrSay(path);
+            if (go == null)
+                return;
+            Button button = go.GetComponent<Button>();
+            if (button == null)
+                output.WriteLine("no button at " + path);
+            else if (!button.IsInteractable())
+                output.WriteLine("button " + path + " cannot be pressed");
+            else
+                button.onClick.Invoke();
+        }
+
+        void Toggle(string path)
+        {
+            GameObject go = FindOrSay(path);
+            if (go == null)
+                return;
+            UnityEngine.UI.Toggle toggle = go.GetComponent<UnityEngine.UI.Toggle>();
+            if (toggle == null)
+                output.WriteLine("no toggle at " + path);
+            else if (!toggle.IsInteractable())
+                output.WriteLine("toggle " + path + " cannot be switched");
+            else
+                toggle.isOn = !toggle.isOn;
+        }
+
+        /// <summary>Holds the key for that game time (one frame if none), releases it, then runs a frame.</summary>
+        void Key(string rest)
+        {
+            string[] parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || !Enum.TryParse(parts[0], out KeyCode key))
+            {
+                output.WriteLine("unknown key: " + rest + " (" + string.Join(", ", Enum.GetNames(typeof(KeyCode))) + ")");
+                return;
+            }
+            Engine.PressKey(key);
+            Program.Wait(parts.Length > 1 ? Number(parts[1]) : Program.FrameTime);
+            Engine.ReleaseKey(key);
+            Engine.Frame(Program.FrameTime);
+        }
+
+        /// <summary>A drag from the middle of the screen DX pixels to the right.</summary>
+        void Drag(string rest)
+        {
+            int space = rest.LastIndexOf(' ');
+            GameObject go = space < 0 ? null : FindOrSay(rest.Substring(0, space));
+            if (go == null)
+                return;
+            float dx = Number(rest.Substring(space + 1));
+            var start = new Vector2(Screen.width / 2, Screen.height / 2);
+            var data = new PointerEventData { position = start, delta = Vector2.zero };
+            go.GetComponent<IBeginDragHandler>()?.OnBeginDrag(data);
+            data.position = start + new Vector2(dx, 0);
+            data.delta = new Vector2(dx, 0);
+            go.GetComponent<IDragHandler>()?.OnDrag(data);
+            go.GetComponent<IEndDragHandler>()?.OnEndDrag(data);
+        }
+    }
+}
