@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -61,19 +62,34 @@ namespace stick.example
             return float.Parse(text, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>An active object by its path of names from a root, such as "Canvas/panel_main/btnStart".</summary>
+        /// <summary>
+        /// An active object by its path of names from a root, such as "Canvas/panel_main/btnStart";
+        /// "name[i]" is the i-th (from 0) of the siblings of that name, as show prints them.
+        /// </summary>
         public static GameObject Find(string path)
         {
-            string[] parts = path.Split(new[] { '/' }, 2);
+            var level = new List<Transform>();
             foreach (GameObject go in Engine.AllLiveObjects())
             {
-                if (go.transform.parent != null || go.name != parts[0])
-                    continue;
-                Transform found = parts.Length > 1 ? go.transform.Find(parts[1]) : go.transform;
-                if (found != null && found.gameObject.activeInHierarchy)
-                    return found.gameObject;
+                if (go.transform.parent == null && go.activeInHierarchy)
+                    level.Add(go.transform);
             }
-            return null;
+            Transform found = null;
+            foreach (string part in path.Split('/'))
+            {
+                string name = part;
+                int index = 0;
+                int open = part.LastIndexOf('[');
+                if (open > 0 && part.EndsWith("]") && int.TryParse(part.Substring(open + 1, part.Length - open - 2), out index))
+                    name = part.Substring(0, open);
+                found = level.FindAll(t => t.name == name).ElementAtOrDefault(index);
+                if (found == null || !found.gameObject.activeInHierarchy)
+                    return null;
+                level = new List<Transform>();
+                foreach (Transform child in found)
+                    level.Add(child);
+            }
+            return found == null ? null : found.gameObject;
         }
 
         GameObject FindOrSay(string path)
@@ -86,7 +102,21 @@ namespace stick.example
 
         static string PathOf(Transform t)
         {
-            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+            string name = t.name;
+            if (t.parent != null)
+            {
+                int same = 0, index = 0;
+                foreach (Transform sibling in t.parent)
+                {
+                    if (sibling == t)
+                        index = same;
+                    if (sibling.name == t.name)
+                        same++;
+                }
+                if (same > 1)
+                    name += "[" + index + "]";
+            }
+            return t.parent == null ? name : PathOf(t.parent) + "/" + name;
         }
 
         /// <summary>What a player would read: active texts, buttons and whether they can be pressed, toggles, labels.</summary>
