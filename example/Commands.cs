@@ -19,8 +19,18 @@ namespace stick.example
             this.output = output;
         }
 
-        /// <summary>Runs one command line; every command but wait and quit then runs a frame.</summary>
+        /// <summary>
+        /// Runs one command line; every command but wait and quit then runs a frame. A scene that
+        /// has just been loaded gets its first frame before the next command, as on a screen.
+        /// </summary>
         public void Run(string line)
+        {
+            Execute(line);
+            while (Engine.SceneJustLoaded && !Engine.QuitRequested)
+                Engine.Frame(Program.FrameTime);
+        }
+
+        void Execute(string line)
         {
             string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#"))

@@ -53,6 +53,9 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
+        /// <summary>True after a frame that ended with a scene load, until the next frame runs.</summary>
+        public static bool SceneJustLoaded { get; private set; }
+
         public static void RegisterScene(string name, Action builder) { scenes[name] = builder; }
 
         public static void RegisterAsset(string path, Object asset) { assets[path] = asset; }
@@ -346,6 +349,7 @@ namespace UnityEngine
         public static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            SceneJustLoaded = false;
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
                 if (Live(mb) && !mb.started)
@@ -452,6 +456,7 @@ namespace UnityEngine
             behaviours.RemoveAll(b => b.destroyed);
             var kept = new HashSet<GameObject>(roots);
             activeScene = name;
+            SceneJustLoaded = true;
             building = true;
             try
             {

@@ -87,7 +87,10 @@ namespace stick.ui
         {
             _arrow.anchoredPosition = new Vector2(buttons[0].GetComponent<RectTransform>().anchoredPosition.x, this._arrow.anchoredPosition.y);
 
-            buttons[0].interactable = false;
+            for (int i = 0; i < buttons.Length; ++i)
+            {
+                buttons[i].interactable = !(0 == i);
+            }
         }
     }
 }

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+using stick.example;
+
+namespace stick.tests
+{
+    /// <summary>Plays the game through the example program, from its Loading scene, with typed commands.</summary>
+    class Player
+    {
+        readonly StringWriter output = new StringWriter();
+        readonly Commands commands;
+        public readonly string Data;
+        /// <summary>What the start printed, up to the main menu.</summary>
+        public readonly string Opening;
+
+        public Player()
+        {
+            Data = Fresh.Data(false);
+            Console.SetOut(output);
+            Program.Start(Data, "Loading");
+            commands = new Commands(output);
+            Opening = Do("wait 2.5");
+        }
+
+        /// <summary>Runs the commands and returns what they and the game printed.</summary>
+        public string Do(params string[] lines)
+        {
+            output.GetStringBuilder().Clear();
+            foreach (string line in lines)
+                commands.Run(line);
+            return output.ToString();
+        }
+
+        public GameObject Find(string path)
+        {
+            return Commands.Find(path);
+        }
+
+        public string Text(string path)
+        {
+            return Find(path).GetComponent<Text>().text;
+        }
+
+        public bool CanPress(string path)
+        {
+            return Find(path).GetComponent<Button>().IsInteractable();
+        }
+
+        /// <summary>Starts the game again on the same data folder.</summary>
+        public void Restart()
+        {
+            Application.Quit();
+            stick.dao.Server.destoryInstance();
+            Program.Start(Data, "Loading");
+            Do("wait 2.5");
+        }
+    }
+}
