@@ -8,6 +8,7 @@ using stick.dao;
 using stick.role;
 using stick.ui;
 using stick.utils;
+using stick.weapon;
 
 namespace stick.example
 {
@@ -16,22 +17,114 @@ namespace stick.example
         /// <summary>The prefabs the scripts load from Resources.</summary>
         public static void Register()
         {
-            Engine.RegisterAsset("Prefabs/miner", Unit("miner", typeof(RoleMiner), RoleType.Miner));
-            Engine.RegisterAsset("Prefabs/swordsman", Unit("swordsman", typeof(RoleSwordsman), RoleType.Swordsman));
-            Engine.RegisterAsset("Prefabs/archer", Unit("archer", typeof(RoleArcher), RoleType.Archer));
-            Engine.RegisterAsset("Prefabs/warrior", Unit("warrior", typeof(RoleWarrior), RoleType.Warrior));
-            Engine.RegisterAsset("Prefabs/wizard", Unit("wizard", typeof(RoleWizard), RoleType.Wizard));
-            Engine.RegisterAsset("Prefabs/giant", Unit("giant", typeof(RoleGiant), RoleType.Giant));
+            GameObject strip = BloodStrip();
+            GameObject arrow = Arrow();
+
+            GameObject miner = Unit("miner", typeof(RoleMiner), RoleType.Miner, strip);
+            Clip(miner, "attack", 0.6f, false, Event(0.3f, "onAttackAction", 1), Event(0.6f, "onAttackAction", 2));
+
+            GameObject swordsman = Unit("swordsman", typeof(RoleSwordsman), RoleType.Swordsman, strip);
+            foreach (string attack in new[] { "jump_attack", "stab_attack", "hew_attack" })
+                Clip(swordsman, attack, 0.6f, false, Event(0.3f, "onAttackAction", 1), Event(0.6f, "onAttackAction", 2));
+
+            GameObject archer = Unit("archer", typeof(RoleArcher), RoleType.Archer, strip);
+            Clip(archer, "attack_stage_0", 0.8f, false, Event(0.4f, "onArchidonAttack", "attack"), Event(0.8f, "onArchidonAttack", "getArrow"));
+            GameObject hand = Build.Node(archer.transform, "arrow_on_hand");
+            hand.transform.localPosition = new Vector3(0.3f, 1.2f, 0.4f);
+            Build.Set(archer.GetComponent<RoleArcher>(), "arrow_on_hand", hand);
+            Build.Set(archer.GetComponent<RoleArcher>(), "arrowPerfab", arrow);
+
+            GameObject warrior = Unit("warrior", typeof(RoleWarrior), RoleType.Warrior, strip);
+            Clip(warrior, "walk_Front", 1f, true);
+            Clip(warrior, "walk_UP", 1f, true);
+            Clip(warrior, "stab_attack", 0.8f, false, Event(0.4f, "onAttackAction", 1), Event(0.8f, "onAttackAction", 2));
+            Build.Set(warrior.GetComponent<RoleWarrior>(), "_weapon", Build.Node(warrior.transform, "spear"));
+
+            GameObject wizard = Unit("wizard", typeof(RoleWizard), RoleType.Wizard, strip);
+            Clip(wizard, "attack", 1f, false, Event(0.6f, "onWizardAction", "attack"));
+            Clip(wizard, "call", 1.2f, false, Event(0.3f, "onWizardAction", "call"), Event(1.2f, "onWizardAction", "call_end"));
+            Build.Set(wizard.GetComponent<RoleWizard>(), "_prefab_boom", Effect("boom"));
+            Build.Set(wizard.GetComponent<RoleWizard>(), "_prefab_call", Effect("call"));
+
+            GameObject giant = Unit("giant", typeof(RoleGiant), RoleType.Giant, strip);
+            Clip(giant, "run", 1f, true, Event(0.5f, "onGiantWalk", 0));
+            Clip(giant, "attack", 1.2f, false, Event(0.7f, "onAttackAction", 1), Event(1.2f, "onAttackAction", 4));
+            Clip(giant, "attack_2", 1.2f, false, Event(0.7f, "onAttackAction", 2), Event(1.2f, "onAttackAction", 4));
+            Clip(giant, "duodi", 1.4f, false, Event(0.9f, "onAttackAction", 3), Event(1.4f, "onAttackAction", 4));
+            Build.Set(giant.GetComponent<RoleGiant>(), "_prefabShock", Effect("shock"));
+
+            foreach (GameObject unit in new[] { miner, swordsman, archer, warrior, wizard, giant })
+                Engine.RegisterAsset("Prefabs/" + unit.name, unit);
             Engine.RegisterAsset("Prefabs/statue_normal", Engine.Prefab("statue_normal", typeof(MeshFilter)));
+            Engine.RegisterAsset("Textures/body_black", new Material((Shader)null) { name = "body_black", color = Color.black });
+            Engine.RegisterAsset("Textures/body_red", new Material((Shader)null) { name = "body_red", color = Color.red });
+        }
+
+        static AnimationEvent Event(float time, string function, int value)
+        {
+            return new AnimationEvent { time = time, functionName = function, intParameter = value };
+        }
+
+        static AnimationEvent Event(float time, string function, string value)
+        {
+            return new AnimationEvent { time = time, functionName = function, stringParameter = value };
+        }
+
+        static void Clip(GameObject unit, string state, float length, bool loop, params AnimationEvent[] events)
+        {
+            Engine.AddClip(unit.GetComponent<Animator>(), state, length, loop, events);
+        }
+
+        /// <summary>A particle effect that plays for a second.</summary>
+        public static GameObject Effect(string name)
+        {
+            return Engine.Prefab(name, typeof(ParticleSystem));
+        }
+
+        /// <summary>An arrow: it flies and hits what its trigger touches.</summary>
+        public static GameObject Arrow()
+        {
+            GameObject arrow = Engine.Prefab("arrow", typeof(SphereCollider), typeof(WeaponArrow));
+            arrow.GetComponent<SphereCollider>().isTrigger = true;
+            arrow.GetComponent<SphereCollider>().radius = 0.3f;
+            arrow.GetComponent<WeaponArrow>()._can_fly = true;
+            return arrow;
+        }
+
+        /// <summary>The health bar over a unit or statue, with its buff flag and the numbers that pop up.</summary>
+        public static GameObject BloodStrip()
+        {
+            GameObject strip = Engine.Prefab("blood_strip");
+            Transform canvas = Build.Ui(strip.transform, "Canvas", 100, 20).transform;
+            Build.Ui(Build.Ui(canvas, "panel_debuff", 40, 20).transform, "buff", 20, 20, typeof(Image)).SetActive(false);
+            Build.Ui(canvas, "ani_node", 100, 40);
+            Transform bar = Build.Ui(canvas, "blood_strip", 100, 20).transform;
+            Build.Text(bar, "text_value");
+            Build.Ui(bar, "blood_value", 100, 20, typeof(Image));
+            GameObject number = Engine.Prefab("blood_number", typeof(RectTransform));
+            number.AddComponent<Text>();
+            strip.AddComponent<BloodStrip>();
+            Build.Set(strip.GetComponent<BloodStrip>(), "_prefab_blood", number);
+            return strip;
         }
 
         /// <summary>
-        /// A unit: its script, the Sphere001 body and the Bip002 bones ChangeClothes dresses, each
-        /// with its level_1 to level_3 pieces (and a swordsman's 0_level_ ones).
+        /// A unit, placed for the left side behind its statue: a character controller, an animator
+        /// with the states every unit plays, its sounds, its script with the blood strip, the
+        /// Sphere001 body and the Bip002 bones ChangeClothes dresses, each with its level_1 to
+        /// level_3 pieces (and a swordsman's 0_level_ ones).
         /// </summary>
-        static GameObject Unit(string name, Type script, RoleType type)
+        static GameObject Unit(string name, Type script, RoleType type, GameObject strip)
         {
-            GameObject unit = Engine.Prefab(name, typeof(AudioSource), typeof(AudioClient), script, typeof(ChangeClothes));
+            GameObject unit = Engine.Prefab(name, typeof(CharacterController), typeof(Animator), typeof(AudioSource), typeof(AudioClient), script, typeof(ChangeClothes));
+            unit.transform.localPosition = new Vector3(-33, 0, -7.5f);
+            unit.GetComponent<CharacterController>().center = new Vector3(0, 1, 0);
+            unit.GetComponent<CharacterController>().radius = 0.6f;
+            foreach (string state in new[] { "run", "walk" })
+                Clip(unit, state, 0.8f, true);
+            Clip(unit, "back_up", 0.8f, false);
+            Clip(unit, "die", 1f, false);
+            Build.Set(unit.GetComponent<IRole>(), "prefabBloodStrip", strip);
             unit.GetComponent<ChangeClothes>().type = type;
             Build.Node(unit.transform, "Sphere001", typeof(SkinnedMeshRenderer));
             bool swordsman = type == RoleType.Swordsman;

@@ -22,6 +22,7 @@ namespace stick.example
             Engine.RegisterScene("Loading", Loading);
             Engine.RegisterScene("MainScene", MainScene);
             Engine.RegisterScene("GameMap", GameMap);
+            Battle.Register();
         }
 
         /// <summary>The object tagged uiAudio that plays the buttons' sounds.</summary>

@@ -109,7 +109,7 @@ INSERT INTO upgrade_info (id, role_type, hp, damage, block, rate, speed, `limit`
 -- rate = seconds between attacks; 0 miner: damage = gold per swing, attackRange = reach to the mine;
 -- 4 wizard: sonLimit = summons kept; 8 castle: hp = statue hp, sonLimit = base gold rate (10 * rate every 10 s).
 INSERT INTO role_info (id, hp, damage, rate, speed, armor, block, attackRange, chaseRange, arriveRange, sonLimit, bagCapacity, role_desc) VALUES
-    (0,  100,  5, 1.0, 3.5, 0,  0,  3,  6,  3, 0, 30, '矿工：在金矿挖掘黄金并运回雕像，是军队的经济来源。'),
+    (0,  100,  5, 1.0, 7.0, 0,  0,  3,  6,  3, 0, 30, '矿工：在金矿挖掘黄金并运回雕像，是军队的经济来源。'),
     (1,  150, 18, 1.0, 4.0, 1,  0,  2, 10,  6, 0,  0, '剑士：廉价灵活的近战步兵，能跃起突袭眼前的敌人。'),
     (2,  100, 14, 1.5, 3.5, 0,  0, 10, 14, 12, 0,  0, '弓箭手：在后排远程射击，生命值较低，需要前排保护。'),
     (3,  400, 30, 1.5, 3.0, 2, 64,  2,  8,  5, 0,  0, '战士：身披重甲手持盾牌，能格挡攻击，是坚固的前排。'),

@@ -12,6 +12,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        internal static readonly List<Component> physical = new List<Component>();
         internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         internal static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
@@ -115,6 +116,7 @@ namespace UnityEngine
             roots.Clear();
             behaviours.Clear();
             coroutines.Clear();
+            physical.Clear();
             destroyQueue.Clear();
             scenes.Clear();
             assets.Clear();
@@ -367,12 +369,9 @@ namespace UnityEngine
             }
             Broadcast("Update");
             RunCoroutines(false);
-            foreach (GameObject go in AllLiveObjects())
+            foreach (Component c in physical.ToArray())
             {
-                if (!go.activeInHierarchy)
-                    continue;
-                Animator animator = go.GetComponent<Animator>();
-                if (animator != null && animator.enabled)
+                if (c is Animator animator && animator.enabled && !animator.destroyed && animator.gameObject.activeInHierarchy && animator.gameObject.inScene)
                     animator.Advance(deltaTime);
             }
             guiLabels.Clear();
@@ -393,6 +392,7 @@ namespace UnityEngine
                 DestroyNow(obj);
             }
             behaviours.RemoveAll(b => b.destroyed);
+            physical.RemoveAll(c => c.destroyed);
         }
 
         static void DestroyNow(Object obj)
@@ -454,6 +454,7 @@ namespace UnityEngine
                     DestroyNow(root);
             }
             behaviours.RemoveAll(b => b.destroyed);
+            physical.RemoveAll(c => c.destroyed);
             var kept = new HashSet<GameObject>(roots);
             activeScene = name;
             SceneJustLoaded = true;

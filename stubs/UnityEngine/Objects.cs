@@ -171,6 +171,8 @@ namespace UnityEngine
             components.Add(c);
             if (c is MonoBehaviour mb)
                 Engine.behaviours.Add(mb);
+            else if (c is Collider || c is Animator || c is Rigidbody)
+                Engine.physical.Add(c);
             return c;
         }
 

@@ -205,13 +205,10 @@ namespace UnityEngine
         static List<Collider> LiveColliders(int mask)
         {
             var list = new List<Collider>();
-            foreach (GameObject go in Engine.AllLiveObjects())
+            foreach (Component c in Engine.physical)
             {
-                foreach (Component c in go.components)
-                {
-                    if (c is Collider col && col.Live && InMask(col, mask))
-                        list.Add(col);
-                }
+                if (c is Collider col && col.Live && InMask(col, mask))
+                    list.Add(col);
             }
             return list;
         }
@@ -272,10 +269,9 @@ namespace UnityEngine
         /// </summary>
         internal static void Step()
         {
-            foreach (GameObject go in Engine.AllLiveObjects())
+            foreach (Component c in Engine.physical.ToArray())
             {
-                Rigidbody body = go.GetComponent<Rigidbody>();
-                if (body != null && go.activeInHierarchy)
+                if (c is Rigidbody body && !body.destroyed && body.gameObject.activeInHierarchy && body.gameObject.inScene)
                     body.Step();
             }
             List<Collider> all = LiveColliders(AllLayers);
