@@ -49,6 +49,21 @@ namespace stick.tests
             return Find(path).GetComponent<Button>().IsInteractable();
         }
 
+        /// <summary>A new save, then its first level entered from the map.</summary>
+        public static Player InBattle(out int save)
+        {
+            var p = new Player();
+            p.Do("click Canvas/panel_main/btnStart", "click Canvas/panel_progress/panel_create/btn_0");
+            save = stick.dao.GameTmpConfigure.getInstance().getSelectedProgress();
+            p.Do("click Canvas/ui_map/layer_ui/btn_start", "wait 0.1");
+            return p;
+        }
+
+        public stick.IKing King(bool left)
+        {
+            return Find(left ? "terrain/statue_left" : "terrain/statue_right").GetComponent<stick.IKing>();
+        }
+
         /// <summary>Starts the game again on the same data folder.</summary>
         public void Restart()
         {
