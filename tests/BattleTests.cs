@@ -95,11 +95,12 @@ namespace stick.tests
             p.Do("click Canvas/panel_main/btnStart", "click Canvas/panel_progress/panel_create/btn_0", "click Canvas/ui_map/layer_ui/btn_start", "wait 0.1");
             IKing left = p.King(true);
             left.Gold = 1000;
-            p.Do("click " + Train + "0", "click " + Train + "1", "wait 7");
+            p.Do("click " + Train + "0", "click " + Train + "0", "click " + Train + "0", "click " + Train + "1", "wait 13");
             IRole miner = Units(true, RoleType.Miner)[0], sword = Units(true, RoleType.Swordsman)[0];
             float minerRate = miner.AttackRate, swordRate = sword.AttackRate;
 
-            p.Do("click Canvas/panel_prop/btn_0", "click Canvas/panel_prop/btn_1");
+            // Each of the three miners counts its own 20 s.
+            p.Do("click Canvas/panel_prop/btn_0", "click Canvas/panel_prop/btn_1", "wait 10");
             Assert.Equal(minerRate / 2, miner.AttackRate, 3);
             Assert.Equal(swordRate / 2, sword.AttackRate, 3);
             p.Do("click Canvas/panel_prop/btn_5", "wait 0.1");

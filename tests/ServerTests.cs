@@ -73,6 +73,7 @@ namespace stick.tests
             Assert.Equal(1, server.getGameProgress(id).currLevel);
 
             server.updateProgressTime(id, 42);
+            Assert.Equal(42, server.getGameProgress(id).time);
             Server.destoryInstance();
             Assert.Equal(1, Server.getInstance().getGameProgress(id).currLevel);
             Assert.Equal(42, Server.getInstance().getGameProgress(id).time);

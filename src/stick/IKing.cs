@@ -1083,21 +1083,19 @@ namespace stick
             {
                 case PropType.Miner:
                     {
-                        // One Buff instance is built and handed to every miner present at that
-                        // moment. Later spawns do not receive it.
-                        Buff buff = BuffFactory.buildBuff(BuffType.AttackRate, 1f, 20);
+                        // Every miner present at that moment gets its own buff, which each
+                        // counts down alone. Later spawns do not receive it.
                         foreach (IRole role in this._soliders[RoleType.Miner])
                         {
-                            role.addBuff(buff);
+                            role.addBuff(BuffFactory.buildBuff(BuffType.AttackRate, 1f, 20));
                         }
                     }
                     break;
                 case PropType.Swrod:
                     {
-                        Buff buff = BuffFactory.buildBuff(BuffType.AttackRate, 1f, 20);
                         foreach (IRole role in this._soliders[RoleType.Swordsman])
                         {
-                            role.addBuff(buff);
+                            role.addBuff(BuffFactory.buildBuff(BuffType.AttackRate, 1f, 20));
                         }
                     }
                     break;
@@ -1106,10 +1104,9 @@ namespace stick
                     break;
                 case PropType.WarriorAnger:
                     {
-                        Buff buff = BuffFactory.buildBuff(BuffType.Damage, 1f, 20);
                         foreach (IRole role in this._soliders[RoleType.Warrior])
                         {
-                            role.addBuff(buff);
+                            role.addBuff(BuffFactory.buildBuff(BuffType.Damage, 1f, 20));
                         }
                     }
                     break;

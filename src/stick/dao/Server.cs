@@ -591,12 +591,22 @@ namespace stick.dao
         /// <param name="time"></param>
         public void updateProgressTime(int progress_id, int time)
         {
-            // Only the database changes. The cached game_progress.time keeps its loaded value.
             string sql = string.Format("update game_progress set `time`=`time`+{0} where id=={1};", time, progress_id);
             int nRet = _db.executeUpdateSQL(sql);
             if (nRet == 0)
             {
                 Debug.LogWarning("Server::updateProgressTime() failed...");
+            }
+            else
+            {
+                // 更新缓存
+                foreach (var item in _game_progresses)
+                {
+                    if (item.id == progress_id)
+                    {
+                        item.time += time;
+                    }
+                }
             }
         }
 
