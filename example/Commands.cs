@@ -48,6 +48,9 @@ namespace stick.example
                 case "toggle":
                     Toggle(rest);
                     break;
+                case "set":
+                    Set(rest);
+                    break;
                 case "key":
                     Key(rest);
                     return;
@@ -61,7 +64,7 @@ namespace stick.example
                     Application.Quit();
                     return;
                 default:
-                    output.WriteLine("unknown command: " + words[0] + " (show, click, toggle, key, drag, wait, quit)");
+                    output.WriteLine("unknown command: " + words[0] + " (show, click, toggle, set, key, drag, wait, quit)");
                     return;
             }
             Engine.Frame(Program.FrameTime);
@@ -152,6 +155,8 @@ namespace stick.example
                 ShowTree(root.transform);
             foreach (var label in Engine.GuiLabels)
                 output.WriteLine("[label] " + label.Value);
+            if (path.Length == 0 && Camera.main != null)
+                output.WriteLine("[camera] " + Camera.main.transform.position);
         }
 
         void ShowTree(Transform t)
@@ -168,6 +173,12 @@ namespace stick.example
             UnityEngine.UI.Toggle toggle = t.GetComponent<UnityEngine.UI.Toggle>();
             if (toggle != null && toggle.isActiveAndEnabled)
                 output.WriteLine("[toggle] " + path + ": " + (toggle.isOn ? "on" : "off"));
+            InputField input = t.GetComponent<InputField>();
+            if (input != null && input.isActiveAndEnabled)
+                output.WriteLine("[input] " + path + ": " + input.text);
+            Dropdown dropdown = t.GetComponent<Dropdown>();
+            if (dropdown != null && dropdown.isActiveAndEnabled)
+                output.WriteLine("[dropdown] " + path + ": " + dropdown.value + " of " + string.Join(", ", dropdown.options));
             foreach (Transform child in t)
                 ShowTree(child);
         }
@@ -198,6 +209,22 @@ namespace stick.example
                 output.WriteLine("toggle " + path + " cannot be switched");
             else
                 toggle.isOn = !toggle.isOn;
+        }
+
+        /// <summary>Types the text into an input field, or chooses the option at that index of a dropdown.</summary>
+        void Set(string rest)
+        {
+            int space = rest.LastIndexOf(' ');
+            GameObject go = space < 0 ? null : FindOrSay(rest.Substring(0, space));
+            if (go == null)
+                return;
+            string value = rest.Substring(space + 1);
+            if (go.GetComponent<InputField>() != null)
+                go.GetComponent<InputField>().text = value;
+            else if (go.GetComponent<Dropdown>() != null)
+                go.GetComponent<Dropdown>().value = int.Parse(value);
+            else
+                output.WriteLine("no input field or dropdown at " + rest.Substring(0, space));
         }
 
         /// <summary>Holds the key for that game time (one frame if none), releases it, then runs a frame.</summary>

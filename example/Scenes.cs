@@ -23,6 +23,7 @@ namespace stick.example
             Engine.RegisterScene("MainScene", MainScene);
             Engine.RegisterScene("GameMap", GameMap);
             Battle.Register();
+            Bench.Register();
         }
 
         /// <summary>The object tagged uiAudio that plays the buttons' sounds.</summary>

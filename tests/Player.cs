@@ -16,13 +16,13 @@ namespace stick.tests
         /// <summary>What the start printed, up to the main menu.</summary>
         public readonly string Opening;
 
-        public Player()
+        public Player(string scene = "Loading")
         {
             Data = Fresh.Data(false);
             Console.SetOut(output);
-            Program.Start(Data, "Loading");
+            Program.Start(Data, scene);
             commands = new Commands(output);
-            Opening = Do("wait 2.5");
+            Opening = Do(scene == "Loading" ? "wait 2.5" : "wait 0.1");
         }
 
         /// <summary>Runs the commands and returns what they and the game printed.</summary>

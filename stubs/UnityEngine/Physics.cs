@@ -70,8 +70,9 @@ namespace UnityEngine
             Vector3 m = origin - WorldCenter;
             float b = Vector3.Dot(m, dir);
             float c = m.sqrMagnitude - WorldRadius * WorldRadius;
+            // As in Unity, a ray that starts inside a collider does not hit it.
             if (c <= 0)
-                return 0;
+                return -1;
             float disc = b * b - c;
             if (b > 0 || disc < 0)
                 return -1;
@@ -134,7 +135,7 @@ namespace UnityEngine
                 if (near > far)
                     return -1;
             }
-            return near;
+            return near > 0 ? near : -1;
         }
 
         internal override bool Overlaps(Collider other) { return other.OverlapsBox(WorldCenter, Half); }

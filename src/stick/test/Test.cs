@@ -29,6 +29,7 @@ namespace stick.test
 
         //queue
         SoliderQueue queue = new SoliderQueue();
+        int serial_number = 0;
 
         // Use this for initialization
         void Start()
@@ -51,6 +52,43 @@ namespace stick.test
 
         void onBtnClick(string type)
         {
+            if (type == "insert")
+            {
+                // The queue reads only the type and the serial number. The object stays inactive,
+                // so the role gets no Awake and needs no game data.
+                GameObject go = new GameObject(role_names[(int)curr_type]);
+                go.SetActive(false);
+                go.transform.SetParent(transform);
+                stick.role.IRole role = go.AddComponent<RoleSwordsman>();
+                role._role_type = curr_type;
+                role.SerializationId = ++serial_number;
+                queue.addSolider(role);
+            }
+            else if (type == "remove")
+            {
+                int row = int.Parse(input_row.text);
+                int col = int.Parse(input_col.text);
+                stick.role.IRole role = queue.at(row, col);
+                if (null != role)
+                {
+                    queue.removeSoliderByPos(row, col);
+                    Destroy(role.gameObject);
+                }
+            }
+            else if (type == "display")
+            {
+                // One line a row, front row first; "-" is an empty cell.
+                for (int row = 0; row < queue.RowCount; ++row)
+                {
+                    string line = "row " + row + ":";
+                    for (int col = 0; col < SoliderQueue.columnCount; ++col)
+                    {
+                        stick.role.IRole role = queue.at(row, col);
+                        line += " " + (null == role ? "-" : role_names[(int)role._role_type]);
+                    }
+                    Debug.Log(line);
+                }
+            }
         }
 
         public void onDropdownChange(int idx)
