@@ -55,7 +55,7 @@ namespace stick.example
 
         static void GameScene()
         {
-            Build.Node(null, "ui_audio", typeof(AudioSource), typeof(AudioClient)).tag = "uiAudio";
+            Scenes.UiAudio();
             GameObject camera = Build.Node(null, "Main Camera", typeof(Camera));
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0, 12, -30);

@@ -27,7 +27,7 @@ namespace stick.example
         }
 
         /// <summary>The object tagged uiAudio that plays the buttons' sounds.</summary>
-        static void UiAudio()
+        internal static void UiAudio()
         {
             Build.Node(null, "ui_audio", typeof(AudioSource), typeof(AudioClient)).tag = "uiAudio";
         }

@@ -72,9 +72,7 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) { return bools.TryGetValue(name, out bool v) && v; }
         public void SetLayerWeight(int layerIndex, float weight) { weights[layerIndex] = weight; }
-        public float GetLayerWeight(int layerIndex) { return weights.TryGetValue(layerIndex, out float w) ? w : (layerIndex == 0 ? 1f : 0f); }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {

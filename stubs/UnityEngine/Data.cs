@@ -127,10 +127,7 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
     }
 
-    public sealed class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
+    public sealed class ResourceRequest : AsyncOperation { }
 
     /// <summary>Returns the assets the host registered under a path, or null.</summary>
     public static class Resources
@@ -142,7 +139,7 @@ namespace UnityEngine
 
         public static ResourceRequest LoadAsync(string path)
         {
-            return new ResourceRequest { asset = Load<Object>(path), isDone = true };
+            return new ResourceRequest { isDone = true };
         }
     }
 
@@ -157,14 +154,12 @@ namespace UnityEngine
             else
             {
                 bytes = new byte[0];
-                error = "Couldn't open file " + path;
-                Debug.LogError(error);
+                Debug.LogError("Couldn't open file " + path);
             }
             isDone = true;
         }
 
         public byte[] bytes { get; private set; }
-        public string error { get; private set; }
         public bool isDone { get; private set; }
         public void Dispose() { }
     }

@@ -123,7 +123,6 @@ namespace UnityEngine
         public Color endColor { get; set; }
         public bool useWorldSpace { get; set; }
         public void SetPosition(int index, Vector3 position) { positions[index] = position; }
-        public Vector3 GetPosition(int index) { return positions[index]; }
     }
 
     public class Camera : Behaviour

@@ -235,7 +235,6 @@ namespace UnityEngine
             set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
         public Vector3 right { get { return rotation * Vector3.right; } }
@@ -267,8 +266,6 @@ namespace UnityEngine
         public Transform root { get { return _parent == null ? this : _parent.root; } }
 
         public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index) { return children[index]; }
 
         public void SetParent(Transform p) { SetParent(p, true); }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
     }
 
     public abstract class Collider : Component
@@ -241,7 +240,7 @@ namespace UnityEngine
             {
                 float d = c.RayDistance(origin, dir);
                 if (d >= 0 && d <= maxDistance)
-                    hits.Add(new RaycastHit { distance = d, collider = c, point = origin + dir * d });
+                    hits.Add(new RaycastHit { distance = d, collider = c });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
