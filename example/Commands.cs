@@ -25,7 +25,20 @@ namespace stick.example
         /// </summary>
         public void Run(string line)
         {
-            Execute(line);
+            try
+            {
+                Execute(line);
+            }
+            catch (CommandError e)
+            {
+                output.WriteLine(e.Message);
+            }
+            catch (Exception e)
+            {
+                // As Unity's event system does, a script's exception is logged and the game goes on.
+                Console.Error.WriteLine(e is System.Reflection.TargetInvocationException ? e.InnerException : e);
+                Engine.Frame(Program.FrameTime);
+            }
             while (Engine.SceneJustLoaded && !Engine.QuitRequested)
                 Engine.Frame(Program.FrameTime);
         }
@@ -70,9 +83,17 @@ namespace stick.example
             Engine.Frame(Program.FrameTime);
         }
 
+        /// <summary>A fault in the typed command itself, such as a bad number.</summary>
+        class CommandError : Exception
+        {
+            public CommandError(string message) : base(message) { }
+        }
+
         static float Number(string text)
         {
-            return float.Parse(text, CultureInfo.InvariantCulture);
+            if (!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+                throw new CommandError("not a number: " + text);
+            return value;
         }
 
         /// <summary>
@@ -132,7 +153,10 @@ namespace stick.example
             return t.parent == null ? name : PathOf(t.parent) + "/" + name;
         }
 
-        /// <summary>What a player would read: active texts, buttons and whether they can be pressed, toggles, labels.</summary>
+        /// <summary>
+        /// What a player would read: active texts, buttons and whether they can be pressed, toggles, labels;
+        /// for a PATH also its position and the floats on its renderer's material.
+        /// </summary>
         void Show(string path)
         {
             var roots = new List<GameObject>();
@@ -142,6 +166,14 @@ namespace stick.example
                 if (go == null)
                     return;
                 roots.Add(go);
+                RectTransform rect = go.transform as RectTransform;
+                output.WriteLine("[position] " + path + ": " + (rect != null ? rect.anchoredPosition.ToString() : go.transform.position.ToString()));
+                Renderer renderer = go.GetComponent<Renderer>();
+                if (renderer != null)
+                {
+                    foreach (var value in Engine.MaterialFloats(renderer))
+                        output.WriteLine("[material] " + path + ": " + value.Key + " " + value.Value.ToString("0.###", CultureInfo.InvariantCulture));
+                }
             }
             else
             {
@@ -222,7 +254,12 @@ namespace stick.example
             if (go.GetComponent<InputField>() != null)
                 go.GetComponent<InputField>().text = value;
             else if (go.GetComponent<Dropdown>() != null)
-                go.GetComponent<Dropdown>().value = int.Parse(value);
+            {
+                Dropdown dropdown = go.GetComponent<Dropdown>();
+                if (!int.TryParse(value, out int index) || index < 0 || index >= dropdown.options.Count)
+                    throw new CommandError("no option " + value + " in " + rest.Substring(0, space));
+                dropdown.value = index;
+            }
             else
                 output.WriteLine("no input field or dropdown at " + rest.Substring(0, space));
         }
@@ -236,8 +273,9 @@ namespace stick.example
                 output.WriteLine("unknown key: " + rest + " (" + string.Join(", ", Enum.GetNames(typeof(KeyCode))) + ")");
                 return;
             }
+            float seconds = parts.Length > 1 ? Number(parts[1]) : Program.FrameTime;
             Engine.PressKey(key);
-            Program.Wait(parts.Length > 1 ? Number(parts[1]) : Program.FrameTime);
+            Program.Wait(seconds);
             Engine.ReleaseKey(key);
             Engine.Frame(Program.FrameTime);
         }

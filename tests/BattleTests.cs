@@ -153,8 +153,10 @@ namespace stick.tests
             p.Do("wait 10");
             Assert.True(left.Gold > gold);
 
-            p.Do("click Canvas/btn_pause", "click Canvas/dialog_pause/btn_retry");
+            left.Gold = 1000;
+            p.Do("click " + Train + "1", "click " + Train + "1", "click Canvas/btn_pause", "click Canvas/dialog_pause/btn_retry");
             Assert.Equal("GameScene_0", SceneManager.GetActiveScene().name);
+            Assert.Equal("0", p.Text(Train + "1/text_count"));
             Assert.Equal(Server.getInstance().getInitGold(GameTmpConfigure.getInstance().getCurrentLevelID(), true), p.King(true).Gold);
 
             p.Do("click Canvas/btn_pause", "click Canvas/dialog_pause/btn_exit", "click Canvas/dialog_pause/DialogNormal(Clone)/img_bg/btn_ok");
@@ -254,6 +256,7 @@ namespace stick.tests
         {
             Player p = Player.InBattle(out int save);
             IRole role = p.King(true).addSoliderToKing(RoleType.Giant);
+            role.beAttack(1, null);     // hit in the frame it appears, before its Start
             p.Do("wait 0.1");
             float speed = role.MoveSpeed, hp = role.CurrHP;
             role.beAttack(0, new List<Debuff> { BuffFactory.buildDebuff(DebuffType.Slow, DamageType.Magic, -0.5f, 2) });

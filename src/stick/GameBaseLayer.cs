@@ -55,6 +55,7 @@ namespace stick
             _textGold = panel_status.Find("text_gold").GetComponent<Text>();
             _textSolider = panel_status.Find("text_solider").GetComponent<Text>();
 
+            SkillManager.getInstance().reset();
             initTrainUI();
             initInstructionUI();
             initPropUI();
@@ -75,7 +76,6 @@ namespace stick
             {
                 times[i] = infos[(RoleType)i].time;
             }
-            SkillManager.getInstance().reset();
             SkillManager.getInstance().setTrainTime(times);
 
             GameObject audioManager = GameObject.FindGameObjectWithTag("AudioManager");

@@ -49,6 +49,17 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The floats set by name on the renderer's material (its own copy if it has one).</summary>
+        public static IEnumerable<KeyValuePair<string, float>> MaterialFloats(Renderer renderer)
+        {
+            Material material = renderer._own ?? renderer.sharedMaterial;
+            foreach (KeyValuePair<string, int> id in Shader.ids)
+            {
+                if (material != null && material.floats.TryGetValue(id.Value, out float value))
+                    yield return new KeyValuePair<string, float>(id.Key, value);
+            }
+        }
+
         /// <summary>Labels GUI.Label drew during the last frame.</summary>
         public static IList<KeyValuePair<Rect, string>> GuiLabels { get { return guiLabels; } }
 

@@ -38,7 +38,7 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         internal static readonly HashSet<string> known = new HashSet<string>();
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+        internal static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 
         /// <summary>The shader of that name if the host registered it, else null.</summary>
         public static Shader Find(string name) { return known.Contains(name) ? new Shader { name = name } : null; }
@@ -53,7 +53,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
+        internal readonly Dictionary<int, float> floats = new Dictionary<int, float>();
 
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
@@ -73,7 +73,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material _shared;
-        [System.NonSerialized] Material _own;
+        [System.NonSerialized] internal Material _own;
 
         public Material sharedMaterial { get { return _shared; } set { _shared = value; _own = null; } }
 

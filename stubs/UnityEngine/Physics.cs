@@ -158,6 +158,8 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        /// <summary>Unity's default angular drag: the spin slows by this share each second.</summary>
+        const float AngularDrag = 0.05f;
         [NonSerialized] Vector3 pendingAcceleration;
         public float maxAngularVelocity { get; set; } = 7f;
         public Vector3 angularVelocity { get; set; }
@@ -170,7 +172,7 @@ namespace UnityEngine
 
         internal void Step()
         {
-            Vector3 w = angularVelocity + pendingAcceleration * Time.fixedDeltaTime;
+            Vector3 w = (angularVelocity + pendingAcceleration * Time.fixedDeltaTime) * (1f / (1f + Time.fixedDeltaTime * AngularDrag));
             pendingAcceleration = Vector3.zero;
             if (w.magnitude > maxAngularVelocity)
                 w = w.normalized * maxAngularVelocity;

@@ -323,6 +323,7 @@ namespace stick.role{
             // when Awake runs.
             _random = new System.Random(DateTime.UtcNow.Millisecond + SerializationId * 68454);
             _server = Server.getInstance(); 
+            _audioClient = GetComponent<AudioClient>();
         }
 
         private void Start(){
@@ -331,7 +332,6 @@ namespace stick.role{
             attackLine = _king.isLeft ? -attackLine : attackLine;
             _character = GetComponent<CharacterController>();
             _animation = GetComponent<Animator>();
-            _audioClient = GetComponent<AudioClient>();
             Initialized();
             // Stats must be computed before CurrHP is set, because TotalHP comes from
             // updateRoleInfo.

@@ -169,7 +169,7 @@ namespace stick.ui
                 yield return null;
             }
 
-            circles[currentType].localEulerAngles = new Vector3(0, 0, angles);
+            circles[currentType].localEulerAngles = new Vector3(0, 0, -angles);
 
             yield return new WaitForSeconds(0.8f);
 
