@@ -52,6 +52,8 @@ namespace stick.tests
             Assert.Single(Units(true, RoleType.Swordsman));
             Assert.Equal("1", p.Text("Canvas/panel_status/text_solider"));
             Assert.Equal("0", p.Text(Train + "1/text_count"));
+            // Its only column is the last one a query from the next column reaches.
+            Assert.Same(Units(true, RoleType.Swordsman)[0].transform, left.getFirstAim(1));
 
             left.Gold = 10;
             Assert.Contains("Gold is not enough", p.Do("click " + Train + "5"));
@@ -249,6 +251,29 @@ namespace stick.tests
             int gold = left.Gold - left.getTrainInfo(RoleType.Miner).price;
             p.Do("click " + Train + "0", "wait 40");
             Assert.True(left.Gold > gold + left.GoldRate * 40);
+
+            // Nine miners share four mines two by two, the ninth going back to the first.
+            left.Gold = 1000;
+            for (int i = 0; i < 8; i++)
+                p.Do("click " + Train + "0");
+            p.Do("wait 30");
+            Assert.DoesNotContain("Exception", p.Do("click Canvas/panel_instruction/btn_attack", "wait 2"));
+        }
+
+        [Fact]
+        public void AWarriorStabsOncePerAttackRate()
+        {
+            Player p = Player.InBattle(out int save);
+            IKing right = p.King(false);
+            foreach (Transform t in Commands.Find("terrain").transform)
+                if (t.GetComponent<IRole>() != null && !t.GetComponent<IRole>()._king.isLeft)
+                    t.GetComponent<IRole>().subHP(100000);
+            IRole warrior = p.King(true).addSoliderToKing(RoleType.Warrior);
+            p.Do("click Canvas/panel_instruction/btn_attack", "wait 25");
+            float hp = right.CurrHP;
+            p.Do("wait 6");
+            Assert.True(hp - right.CurrHP > 0);
+            Assert.True(hp - right.CurrHP <= warrior.Damage * (6 / warrior.AttackRate + 1));
         }
 
         [Fact]
@@ -268,6 +293,17 @@ namespace stick.tests
 
             role.beAttack(role.Armor, new List<Debuff> { BuffFactory.buildDebuff(DebuffType.AdditionalHarm, DamageType.Magic, 30 + role.Armor) });
             Assert.Equal(hp - 30, role.CurrHP, 3);
+            // A debuff that runs out in a tick does not make the next one miss it.
+            role.beAttack(0, new List<Debuff> { BuffFactory.buildDebuff(DebuffType.Slow, DamageType.Magic, -0.5f, 0), BuffFactory.buildDebuff(DebuffType.Dot, DamageType.Magic, 10 + role.Armor, 5) });
+            role.update_dot_buff();
+            Assert.Equal(hp - 40, role.CurrHP, 3);
+
+            // A statue's dot hurts once a second until it runs out.
+            IKing right = p.King(false);
+            hp = right.CurrHP;
+            right.beAttack(0, new List<Debuff> { BuffFactory.buildDebuff(DebuffType.Dot, DamageType.Magic, 10, 2) });
+            p.Do("wait 5");
+            Assert.Equal(hp - 20, right.CurrHP, 3);
             role = p.King(true).addSoliderToKing(RoleType.Swordsman);
             p.Do("wait 2");
             Vector3 at = role.transform.position;

@@ -20,12 +20,13 @@ namespace stick.tests
         {
             Data = Fresh.Data(false);
             Console.SetOut(output);
+            Console.SetError(output);
             Program.Start(Data, scene);
             commands = new Commands(output);
             Opening = Do(scene == "Loading" ? "wait 2.5" : "wait 0.1");
         }
 
-        /// <summary>Runs the commands and returns what they and the game printed.</summary>
+        /// <summary>Runs the commands and returns what they and the game printed, errors included.</summary>
         public string Do(params string[] lines)
         {
             output.GetStringBuilder().Clear();

@@ -65,6 +65,14 @@ namespace stick.tests
             Assert.Same(swords[4], queue.at(0, 1));
             Assert.Same(swords[0], queue.at(1, 0));
             Assert.Equal(2, queue.RowCount);
+
+            // A giant opens the grid's 25th and last row in front.
+            for (int i = 0; i < 91; i++)
+                queue.addSolider(Unit(RoleType.Swordsman, 30 + i));
+            IRole giant = Unit(RoleType.Giant, 200);
+            queue.addSolider(giant);
+            Assert.Equal(25, queue.RowCount);
+            Assert.Same(giant, queue.at(0, 0));
         }
 
         [Fact]

@@ -576,7 +576,7 @@ namespace stick
                     break;
                 }
                 _column = getCol(_column, isLCol);
-            } while (column != getCol(_column, isLCol));
+            } while (column != _column);
 
             if (!hasSolider)
             {
@@ -837,7 +837,7 @@ namespace stick
             // 临时的矿工队列，矿工需要来回，再一段死亡之前会先消除...
             for (int i = 0; i < _soliders[RoleType.Miner].Count; i++)
             {
-                _soliders[RoleType.Miner][i].Attack(goldMines[i >> 1].transform);
+                _soliders[RoleType.Miner][i].Attack(goldMines[(i >> 1) % goldMines.Length].transform);
             }
 
             Vector3 pos = new Vector3(garrisonLine, 0f, -7.5f);
@@ -960,6 +960,7 @@ namespace stick
             if (_elapseDebuff > _IntervalDebuff)
             {
                 update_dot_buff();
+                _elapseDebuff = 0f;
             }
             KingUpdate();
         }
@@ -973,9 +974,9 @@ namespace stick
             if (this._debuff_list.Count <= 0)
                 return;
 
-            for (int i = 0; i < _debuff_list.Count; i++)
+            for (int i = _debuff_list.Count - 1; i >= 0; i--)
             {
-                this._debuff_list[i].rest_time = this._elapseDebuff;
+                this._debuff_list[i].rest_time -= this._elapseDebuff;
                 this.CurrHP -= this._debuff_list[i].harm;
                 if (this._debuff_list[i].rest_time <= 0)
                 {

@@ -42,10 +42,10 @@ namespace stick.dao
         public const string WarriorAttack = "musics/effect_warrior_attack";
         public const string SwordAttack = "musics/effect_sword_attack";
         public const string CommonBeAttack = "musics/effect_common_beAttack";
-        public const string CommonDie = "music/effect_common_die";
+        public const string CommonDie = "musics/effect_common_die";
         public const string CommonAddGold = "musics/effect_miner_put";
-        public const string ResultSuccess = "effect_result_failed";
-        public const string ResultFailed = "effect_result_success";
+        public const string ResultSuccess = "musics/effect_result_success";
+        public const string ResultFailed = "musics/effect_result_failed";
     }
 
     public class StageItem
@@ -163,7 +163,6 @@ namespace stick.dao
             var hashCode = -1587641793;
             hashCode = hashCode * -1521134295 + serial_number.GetHashCode();
             hashCode = hashCode * -1521134295 + buff_id.GetHashCode();
-            hashCode = hashCode * -1521134295 + rest_time.GetHashCode();
             return hashCode;
         }
     }
@@ -221,7 +220,6 @@ namespace stick.dao
         {
             var hashCode = 601105712;
             hashCode = hashCode * -1521134295 + buff_id.GetHashCode();
-            hashCode = hashCode * -1521134295 + rest_time.GetHashCode();
             return hashCode;
         }
     }

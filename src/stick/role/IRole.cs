@@ -596,7 +596,7 @@ namespace stick.role{
             update_buff_debuff_list();
 
             #region 先更新Debuff的伤害
-            for (int i = 0; i < _debuff_list.Count; ++i)
+            for (int i = _debuff_list.Count - 1; i >= 0; --i)
             {
                 // Subtracts the accumulated time. This is at least one second and can be more
                 // after a long frame.
@@ -608,14 +608,14 @@ namespace stick.role{
 
                 if (_debuff_list[i].rest_time <= 0)
                 {
-                    // Removal is only queued, so the list is not changed while it is being looped
-                    // over here.
+                    // removeDebuff goes through updateRoleInfo, which drops the entry at once, so
+                    // the loop runs from the end.
                     removeDebuff(_debuff_list[i]);
                 }
             }
             #endregion
             #region 再更新Buff的治疗
-            for(int i = 0;i < _buff_list.Count;++i)
+            for(int i = _buff_list.Count - 1;i >= 0;--i)
             {
                 _buff_list[i].rest_time -= _elapseDebuff;
                 if (_buff_list[i].rest_time <= 0){
@@ -656,8 +656,6 @@ namespace stick.role{
         {
             var hashCode = 274309482;
             hashCode = hashCode * -1521134295 + SerializationId.GetHashCode();
-            hashCode = hashCode * -1521134295 + _elapseBackup.GetHashCode();
-            hashCode = hashCode * -1521134295 + _elapseAttack.GetHashCode();
             return hashCode;
         }
     }

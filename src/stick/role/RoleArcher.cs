@@ -205,7 +205,7 @@ namespace stick.role{
                                 {
                                     continue;
                                 }
-                                if (Math.Abs(other_pos.x - _stand_pos.x) > 0.08f && Math.Abs(other_pos.z - _stand_pos.z) > 0.08f)
+                                if (Math.Abs(other_pos.x - _stand_pos.x) <= 0.08f && Math.Abs(other_pos.z - _stand_pos.z) <= 0.08f)
                                 {//这个位置已经被其他单位占据了或者某些障碍物遮挡了
                                     ++other_occupied;
                                 }
@@ -316,7 +316,7 @@ namespace stick.role{
         #endregion
 
         protected override void status_die(){
-            _audioClient.playEffect("music/effect_common_die");
+            _audioClient.playEffect("musics/effect_common_die");
             _animation.SetLayerWeight(1, 0);//手上确保在跑步动画，取消攻击动画播放的能力
 			_animation.Play("die",0);
 		}

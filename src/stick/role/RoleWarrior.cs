@@ -133,14 +133,14 @@ namespace stick.role
                 change_common_status(EWarriorStatus.Idle);
                 blood_strip.setBuff (true);
 
-                // The stab starts only once facing within about 16 degrees of the target; until
-                // then it keeps turning.
+                // The stab starts only once facing within about 16 degrees of the target and
+                // after AttackRate since the last one; until then it keeps turning.
                 if (Vector3.Dot(force.normalized, transform.forward) < 0.96f)
                 {
                     Quaternion targetRotation = Quaternion.LookRotation (force.normalized);
                     transform.rotation = Quaternion.Slerp (transform.rotation, targetRotation, rotationSlerpInterval);
                 }
-                else
+                else if (_elapseAttack > AttackRate)
                 {
                     _elapseAttack = 0f;
                     _isAttacking = true;

@@ -79,7 +79,7 @@ namespace stick.ui {
 			_diamond = diamond;
 			_time = time;
 			// Result sounds are chosen here and played only once the UI is ready.
-			this._resultClip = is_success ? "effect_result_success": "effect_result_failed";
+			this._resultClip = is_success ? "musics/effect_result_success": "musics/effect_result_failed";
 			this.gameObject.SetActive (true);
 			if (_initComplete) {
 				text_prompt.text = prompt;

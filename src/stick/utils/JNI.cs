@@ -16,8 +16,8 @@ namespace stick.utils
 
         }
         /// <summary>
-        /// Runs on finalization, which happens some time after destroyInstance drops the reference,
-        /// not at that call.
+        /// Releases the cached references on finalization; destroyInstance releases them at once
+        /// and skips this.
         /// </summary>
         ~JNI()
         {
@@ -46,6 +46,12 @@ namespace stick.utils
 
         public static void destroyInstance()
         {
+            if (instance != null)
+            {
+                foreach (var kv in instance.classMap) kv.Value.Dispose();
+                foreach (var kv in instance.objMap) kv.Value.Dispose();
+                System.GC.SuppressFinalize(instance);
+            }
             instance = null;
         }
         #region  public

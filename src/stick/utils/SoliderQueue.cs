@@ -307,7 +307,7 @@ namespace stick.utils
         /// </summary>
         private void increase(int rowIndex)
         {
-            for (int i = RowCount; i > rowIndex; --i)
+            for (int i = RowCount - 1; i > rowIndex; --i)
             {
                 for (int j = 0; j < columnCount; ++j)
                 {

@@ -39,15 +39,16 @@ namespace stick.weapon
         void Start()
         {
             // The lists are created in Start, so Active must not be set to false before Start has
-            // run.
+            // run. Debuffs set before Start are kept.
             _aimList = new List<GameObject>();
-            _debuffs = new List<Debuff>();
+            _debuffs = _debuffs ?? new List<Debuff>();
         }
         void FixedUpdate()
         {
             if (!Active) return;
             for (int i = 0; i < _aimList.Count; ++i)
             {
+                if (_aimList[i] == null) continue;
                 var beAttacker = _aimList[i].GetComponent<IBeAttack>();
                 if (beAttacker != null)
                 {
@@ -140,10 +141,10 @@ namespace stick.weapon
                 this.transform.localEulerAngles = new Vector3(-90, 180, 0);
             // 箭头调整-- 左右射击矫正
             if (distance >= 5) distance -= 2;
-            // If g*d exceeds v², that is d > about 33 at speed 18, asin returns NaN.
+            // If g*d exceeds v², that is d > about 33 at speed 18, the 45-degree shot is taken.
             distance = Math.Abs(distance);
 
-            theta = 0.5f * (float)(Math.Asin(gravity * distance / (flySpeed * flySpeed)));
+            theta = 0.5f * (float)(Math.Asin(Math.Min(1, gravity * distance / (flySpeed * flySpeed))));
             vx0 = flySpeed * (float)Math.Cos(theta);
             vy0 = flySpeed * (float)Math.Sin(theta);
 
