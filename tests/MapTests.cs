@@ -61,7 +61,10 @@ namespace stick.tests
 
             p.Do("click Canvas/ui_upgrade/panel_btn/upgrade_btn(Clone)[2]");
             Assert.Null(p.Find(Skills + "[2]"));
+            RectTransform bar = p.Find("Canvas/ui_upgrade/panel_btn/upgrade_btn(Clone)[2]/item0").GetComponent<RectTransform>();
+            float y = bar.anchoredPosition.y;
             p.Do("click " + Skills + "[0]/btn_upgrade", "click " + Skills + "[0]/btn_upgrade", "click " + Skills + "[1]/btn_upgrade");
+            Assert.Equal(y, bar.anchoredPosition.y);
             Assert.Equal("2/3", p.Text(Skills + "[0]/text_level"));
             Assert.Equal("1/3", p.Text(Skills + "[1]/text_level"));
             Assert.Equal("0", p.Text("Canvas/ui_upgrade/text_point"));

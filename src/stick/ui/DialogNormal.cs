@@ -10,6 +10,7 @@ namespace stick.ui {
 		private Text text_prompt;
 		private Button btn_ok, btn_cancel;
 		private string _str_prompt;
+		private float _ok_x;
 		private AudioClient _audioClient;
 		void Start () {
 			// Init UI
@@ -21,6 +22,7 @@ namespace stick.ui {
 			Transform tf = transform.Find("img_bg");
 			text_prompt = tf.Find ("text_prompt").GetComponent<Text> ();
 			btn_ok = tf.Find ("btn_ok").GetComponent<Button> ();
+			_ok_x = btn_ok.GetComponent<RectTransform> ().anchoredPosition.x;
 			// The child really is named "btn_cancle"; renaming it in the prefab breaks this
 			// lookup.
 			btn_cancel = tf.Find ("btn_cancle").GetComponent<Button> ();
@@ -55,6 +57,8 @@ namespace stick.ui {
 
 					if (can_select) {
 						btn_cancel.gameObject.SetActive(true);
+						RectTransform ok = btn_ok.GetComponent<RectTransform>();
+						ok.anchoredPosition = new Vector2(_ok_x, ok.anchoredPosition.y);
 					} else {
 						btn_cancel.gameObject.SetActive(false);
 						RectTransform rt = btn_ok.GetComponent<RectTransform>();

@@ -57,7 +57,7 @@ namespace stick.ui {
 		}
 
 		void onBtnClick(EDialogEvent type) {
-			_audioClient.playEffect ("musics/effect_btn_click");
+			if (_audioClient) _audioClient.playEffect ("musics/effect_btn_click");
 			if (type == EDialogEvent.ReturnMap) {
 				// Open standard dialog
 				if (null == prompt_dialog) {

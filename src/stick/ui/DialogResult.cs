@@ -60,16 +60,13 @@ namespace stick.ui {
 
 			btn_double = tf.Find("btn_double").GetComponent<Button>();
 			btn_double.onClick.AddListener (doubleClick);
-			// The double-reward button is shown only after a win and when an encouragement ad can
-			// be shown.
-			btn_double.gameObject.SetActive (_isSucc && adManager.canShowEncourage (EventSource.ESEncourageD));
 
 			_initComplete = true;
 			showResult(_isSucc, _prompt, _diamond, _time);
 		}
 
 		void onBtnClick(EDialogEvent type) {
-			_audioClient.playEffect ("musics/effect_btn_click");
+			if (_audioClient) _audioClient.playEffect ("musics/effect_btn_click");
 			distributeEvent (type);
 		}
 
@@ -89,8 +86,11 @@ namespace stick.ui {
 				flag_failed.SetActive (!is_success);
 				btn_next.gameObject.SetActive (is_success);
 				btn_retry.gameObject.SetActive (!is_success);
+				// The double-reward button is shown only after a win and when an encouragement ad can
+				// be shown.
+				btn_double.gameObject.SetActive (is_success && null != adManager && adManager.canShowEncourage (EventSource.ESEncourageD));
 				if (_resultClip.Length > 0) {
-					_audioClient.playEffect (_resultClip);
+					if (_audioClient) _audioClient.playEffect (_resultClip);
 				}
 			}
 		}

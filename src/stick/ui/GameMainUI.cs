@@ -276,7 +276,7 @@ namespace stick.ui
                 }
                 else
                 {
-                    _audioClient.playEffect("musics/effect_btn_click");
+                    if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
                     panel_create.gameObject
                                 .SetActive(false);
                     panel_items.gameObject
@@ -377,7 +377,7 @@ namespace stick.ui
                         text_context.transform.localPosition = new Vector3(text_context.transform.localPosition.x, text_context.transform.localPosition.y - 100, text_context.transform.localPosition.z);
                         // create new game.
                         item.GetComponent<Button>().onClick.AddListener(() => {
-                            _audioClient.playEffect("musics/effect_btn_click");
+                            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
                             panel_create.gameObject
                                         .SetActive(true);
                             panel_items.gameObject
@@ -451,7 +451,7 @@ namespace stick.ui
                         // Delete only reveals the confirm and cancel buttons and the prompt.
                         // Nothing is removed until the confirm button is pressed.
                         btn_delete.onClick.AddListener(() => {
-                            _audioClient.playEffect("musics/effect_btn_click");
+                            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
                             btn_cancel.gameObject
                                       .SetActive(true);
                             btn_ok.gameObject
@@ -463,7 +463,7 @@ namespace stick.ui
                         // After the save is deleted, this slot is turned into a "new game" slot in
                         // place, without rebuilding the list.
                         btn_ok.onClick.AddListener(() => {
-                            _audioClient.playEffect("musics/effect_btn_click");
+                            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
                             Server.getInstance()
                                   .deleteGameProgress(progress_id);
                             for (int j = 0; j < 4; j ++)
@@ -496,7 +496,7 @@ namespace stick.ui
                         });
 
                         btn_cancel.onClick.AddListener(() => {
-                            _audioClient.playEffect("musics/effect_btn_click");
+                            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
                             btn_cancel.gameObject
                                       .SetActive(false);
                             btn_ok.gameObject
@@ -520,7 +520,7 @@ namespace stick.ui
         /// </summary>
         private void selectedUI(LayerType type)
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             switch (type)
             {
             case LayerType.Main:
@@ -546,7 +546,7 @@ namespace stick.ui
 
         private void changeScene(NextScene type)
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             switch (type)
             {
             case NextScene.MapScene:
@@ -570,7 +570,7 @@ namespace stick.ui
         #region 按钮返回
         private void onSubMenuClick(int type)
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             switch (type)
             {
             case 0:

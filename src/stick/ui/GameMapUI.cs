@@ -140,7 +140,7 @@ namespace stick.ui
 
         private void onLevelBtnClick(int level)
         {
-            _audioClient.playEffect("musics/effect_map_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_map_click");
             // The first click on a stage selects it. A second click on the same stage enters it.
             if (level == selectedLevel)
             {
@@ -154,7 +154,7 @@ namespace stick.ui
 
         private void onGameCtrlClick(string type)
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             if (type.Equals("start"))
             {
                 enterGame();

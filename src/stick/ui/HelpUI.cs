@@ -64,7 +64,7 @@ namespace stick.ui
 
         private void onRoleSelected(int index)
         {
-             _audioClient.playEffect("musics/effect_btn_click");
+             if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             _arrow.anchoredPosition = new Vector2(buttons[index].GetComponent<RectTransform>().anchoredPosition.x, this._arrow.anchoredPosition.y);
 
             for (int i = 0; i < buttons.Length; ++i)
@@ -76,7 +76,7 @@ namespace stick.ui
 
         private void closeHelpUI()
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             gameObject.SetActive(false);
         }
 

@@ -52,7 +52,7 @@ namespace stick.ui
 
             _top.Find("btn_return").GetComponent<Button>().onClick.AddListener(() =>
             {
-                _audioClient.playEffect("musics/effect_btn_click");
+                if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
                 this.gameObject.SetActive(false);
             });
             _right.Find("btn_buy").GetComponent<Button>().onClick.AddListener(this.onBuyBtnClick);
@@ -169,7 +169,7 @@ namespace stick.ui
 
         void selectedPropItem(int index)
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
 
             _currSelected = index;
             _textPropName.text = _propItems[_currSelected].name;
@@ -179,7 +179,7 @@ namespace stick.ui
         // 购买道具
         void onBuyBtnClick()
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
 
             int price = _propItems[_currSelected].price;
             // Diamonds are checked before they are taken away. The UI shows the values returned by

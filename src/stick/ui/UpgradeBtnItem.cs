@@ -22,6 +22,7 @@ namespace stick.ui
             public RectTransform root;
             public Transform full;
             public Image progress;
+            public float y;
         }
 
         UpgradeBtnItem()
@@ -46,12 +47,13 @@ namespace stick.ui
                 items[i].root = transform.Find("item" + i).GetComponent<RectTransform>();
                 items[i].full = items[i].root.Find("flag_full");
                 items[i].progress = items[i].root.Find("progress").GetComponent<Image>();
+                items[i].y = items[i].root.anchoredPosition.y;
             }
         }
 
         /// <summary>
-        /// levels has 1 to 3 entries. Hidden bars and the position shifts are never undone, so this
-        /// should be called only once for each instance.
+        /// levels has 1 to 3 entries. Hidden bars are never shown again; the shifts start from the
+        /// positions found in Awake, so calling this again keeps the bars in place.
         /// </summary>
         public void setLevel(int[] levels)
         {
@@ -67,8 +69,8 @@ namespace stick.ui
                     }
                 case 2:
                     {
-                        items[0].root.anchoredPosition = new Vector2(0, items[0].root.anchoredPosition.y - 5);
-                        items[1].root.anchoredPosition = new Vector2(0, items[1].root.anchoredPosition.y - 17);
+                        items[0].root.anchoredPosition = new Vector2(0, items[0].y - 5);
+                        items[1].root.anchoredPosition = new Vector2(0, items[1].y - 17);
                         items[2].root.gameObject.SetActive(false);
                         break;
                     }

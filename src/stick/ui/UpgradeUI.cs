@@ -213,8 +213,8 @@ namespace stick.ui
 
         private void onBtnSelected(int idx)
         {
-            // _audioClient stays null if no object tagged uiAudio exists, and then this throws.
-            _audioClient.playEffect("musics/effect_btn_click");
+            // _audioClient stays null if no object tagged uiAudio exists, and then no click sounds.
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             for (int i = 0; i < btns.Length; i++)
             {
                 // 触控可用状态
@@ -229,7 +229,7 @@ namespace stick.ui
 
         public void onBtnOkClick()
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             Camera.main.GetComponent<GameMapUI>().changeLayer(GameMapUI.LayerType.Map);
         }
 
@@ -240,7 +240,7 @@ namespace stick.ui
         /// <param name="skill_id">技能ID</param>
         public bool upgradeSkill(RoleType type, int skill_id)
         {
-            _audioClient.playEffect("musics/effect_btn_click");
+            if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             bool ret = false;
             // This check comes first, so with zero points even an unknown skill id returns false
             // without logging.
