@@ -265,9 +265,10 @@ namespace stick.tests
         {
             Player p = Player.InBattle(out int save);
             IKing right = p.King(false);
-            foreach (Transform t in Commands.Find("terrain").transform)
-                if (t.GetComponent<IRole>() != null && !t.GetComponent<IRole>()._king.isLeft)
-                    t.GetComponent<IRole>().subHP(100000);
+            LevelConfigure level = XMLConfigure.getInstance().getLevelConfigureById(GameTmpConfigure.getInstance().getCurrentLevelID());
+            foreach (StageItem item in level.stageInfo[0])
+                foreach (IRole enemy in Units(false, item.type))
+                    enemy.subHP(100000);
             IRole warrior = p.King(true).addSoliderToKing(RoleType.Warrior);
             p.Do("click Canvas/panel_instruction/btn_attack", "wait 25");
             float hp = right.CurrHP;

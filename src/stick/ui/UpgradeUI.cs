@@ -213,7 +213,7 @@ namespace stick.ui
 
         private void onBtnSelected(int idx)
         {
-            // _audioClient stays null if no object tagged uiAudio exists, and then no click sounds.
+            // _audioClient stays null if no object tagged uiAudio exists, and then clicks play no sound.
             if (_audioClient) _audioClient.playEffect("musics/effect_btn_click");
             for (int i = 0; i < btns.Length; i++)
             {
