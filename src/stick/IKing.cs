@@ -285,8 +285,7 @@ namespace stick
             _soliders = new Dictionary<RoleType, List<IRole>>();
             for (byte i = (byte)RoleType.Miner; i < 9; i++)
             {
-                RoleType __rt = (RoleType)i;
-                _soliders.Add(__rt, new List<IRole>());
+                _soliders.Add((RoleType)i, new List<IRole>());
             }
             _soliderLineUp = new SoliderQueue();
             _sortedSoliders = new IRole[columnCount][];
@@ -630,9 +629,9 @@ namespace stick
                         index++;
                     }
                 }
-                System.Array.Sort(_sortedSoliders[col], 0, index, (IComparer<IRole>)_roleComparer);
+                System.Array.Sort(_sortedSoliders[col], 0, index, _roleComparer);
             }
-            _sortedMiner.Sort((IComparer<IRole>)_roleComparer);
+            _sortedMiner.Sort(_roleComparer);
             IRole soliderFirst = _sortedSoliders[0][0];
             for (int col = 0; col < _sortedSoliders.Length; col++)
             {

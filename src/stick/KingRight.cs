@@ -51,7 +51,7 @@ namespace stick
             for (int i = 0; i < 9; ++i)
             {
                 // Serial numbers start apart from the left side's 1024.
-                _trainCount.Add((RoleType)(byte)i, 0);
+                _trainCount.Add((RoleType)i, 0);
             }
         }
 

@@ -83,8 +83,7 @@ namespace stick.role
                         var list = Physics.OverlapSphere(pos, _role_baseinfo.attackRange * 2, 1 << enemyLayer);
                         for (int i = 0; i < list.Length; i++)
                         {
-                            Collider temp = list[i];
-                            IBeAttack ibeAttack = temp.GetComponent<IBeAttack>();
+                            IBeAttack ibeAttack = list[i].GetComponent<IBeAttack>();
                             // Colliders on the enemy layer without IBeAttack are skipped.
                             if (ibeAttack != null)
                             {
@@ -213,8 +212,7 @@ namespace stick.role
                 IKing king = null;
                 for (int i = 0; i < list.Length; i++)
                 {
-                    Collider temp = list[i];
-                    IBeAttack ibeAttack = temp.GetComponent<IBeAttack>();
+                    IBeAttack ibeAttack = list[i].GetComponent<IBeAttack>();
                     // 随机取敌人及君王
                     if (null == kill_role && null != ibeAttack as IRole)
                     {

@@ -172,11 +172,10 @@ namespace stick.role
             // either edge also unloads.
             if (transform.position.x > max || transform.position.x < -max)
             {
-                var role = (IRole)this as RoleMiner;
-                if (role.bagGold > 0)
+                if (bagGold > 0)
                 {
-                    _king.addGold(role.bagGold, transform.position);
-                    role.bagGold = 0;
+                    _king.addGold(bagGold, transform.position);
+                    bagGold = 0;
                 }
             }
         }

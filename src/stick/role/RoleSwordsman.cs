@@ -249,8 +249,7 @@ namespace stick.role
                 IKing king = null;
                 for (int i = 0; i < list.Length; i++)
                 {
-                    Collider temp = list[i];
-                    IBeAttack ibeAttack = temp.GetComponent<IBeAttack>();
+                    IBeAttack ibeAttack = list[i].GetComponent<IBeAttack>();
                     // 随机取敌人及君王
                     if (null == kill_role && null != ibeAttack as IRole)
                     {

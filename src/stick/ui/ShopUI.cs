@@ -38,7 +38,7 @@ namespace stick.ui
         {
             _server = Server.getInstance();
             GameObject au = GameObject.FindGameObjectWithTag("uiAudio");
-            if ((bool)au)
+            if (au)
             {
                 _audioClient = au.GetComponent<AudioClient>();
             }

@@ -76,7 +76,7 @@ namespace stick.utils
             }
             // Both overloads share the cache, so a class is created only on its first call by
             // either one.
-            return (T)classMap[className].CallStatic<T>(methodName, args);
+            return classMap[className].CallStatic<T>(methodName, args);
         }
         #endregion
 
