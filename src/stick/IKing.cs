@@ -283,7 +283,7 @@ namespace stick
             _isPause = true;
 
             _soliders = new Dictionary<RoleType, List<IRole>>();
-            for (byte i = (byte)RoleType.Miner; i < 9; i++)
+            for (byte i = (byte)RoleType.Miner; i < (byte)RoleType.None; i++)
             {
                 _soliders.Add((RoleType)i, new List<IRole>());
             }
@@ -1087,7 +1087,7 @@ namespace stick
                         // counts down alone. Later spawns do not receive it.
                         foreach (IRole role in this._soliders[RoleType.Miner])
                         {
-                            role.addBuff(BuffFactory.buildBuff(BuffType.AttackRate, 1f, 20));
+                            role.addBuff(BuffFactory.buildBuff(BuffType.AttackRate, 1f, BuffFactory.DefaultTime));
                         }
                     }
                     break;
@@ -1095,7 +1095,7 @@ namespace stick
                     {
                         foreach (IRole role in this._soliders[RoleType.Swordsman])
                         {
-                            role.addBuff(BuffFactory.buildBuff(BuffType.AttackRate, 1f, 20));
+                            role.addBuff(BuffFactory.buildBuff(BuffType.AttackRate, 1f, BuffFactory.DefaultTime));
                         }
                     }
                     break;
@@ -1106,7 +1106,7 @@ namespace stick
                     {
                         foreach (IRole role in this._soliders[RoleType.Warrior])
                         {
-                            role.addBuff(BuffFactory.buildBuff(BuffType.Damage, 1f, 20));
+                            role.addBuff(BuffFactory.buildBuff(BuffType.Damage, 1f, BuffFactory.DefaultTime));
                         }
                     }
                     break;

@@ -48,7 +48,7 @@ namespace stick
             baseSerialNumber = 10240;
             _trainQueue = new dsa.Queue<__Train_item>(40);
             _trainCount = new Dictionary<RoleType, int>();
-            for (int i = 0; i < 9; ++i)
+            for (int i = 0; i < (int)RoleType.None; ++i)
             {
                 // Serial numbers start apart from the left side's 1024.
                 _trainCount.Add((RoleType)i, 0);

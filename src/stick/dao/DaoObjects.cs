@@ -17,7 +17,7 @@ namespace stick.dao
         /// One slot per PropType. Index i maps to column prop{i} in global_data, so the count of 8
         /// must match the queries in Server.
         /// </summary>
-        public int[] propCount = new int[8];
+        public int[] propCount = new int[(int)PropType.Count];
         
         public global_data()
         {

@@ -36,7 +36,7 @@ namespace stick.dao
             _skill_info_dic = new Dictionary<RoleType, List<upgrade_info>>();
 
             // 初始化数据结构
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < (int)RoleType.None; i++)
             {
                 // Role types 0–8 are created up front so initData and getSkillsByType can index
                 // without checks. The byte cast wraps values above 255.
@@ -203,7 +203,7 @@ namespace stick.dao
             query_sql = "select diamond";
             // Builds "select diamond,prop0,...,prop7 from global_data;" to match the 8 propCount
             // slots.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < (int)PropType.Count; i++)
             {
                 query_sql += ",prop" + i;
             }
@@ -214,7 +214,7 @@ namespace stick.dao
             while (query_result.Read())
             {
                 _globalData.diamond = query_result.GetInt32(0);
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)PropType.Count; i++)
                 {
                     _globalData.propCount[i] = query_result.GetInt32(1 + i);
                 }

@@ -71,7 +71,7 @@ namespace stick.role
                         particle_system.Play();
                         // Stun debuff with value 0 and a duration of 20; the serial number ties
                         // the debuff to this giant.
-                        var debuff = BuffFactory.buildDebuff(DebuffType.Stun, DamageType.Physical, 0, (int)(1f * 20));
+                        var debuff = BuffFactory.buildDebuff(DebuffType.Stun, DamageType.Physical, 0, BuffFactory.DefaultTime);
                         debuff.serial_number = this.SerializationId;
                         var debuffs = new List<Debuff>();
                         debuffs.Add(debuff);

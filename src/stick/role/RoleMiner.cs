@@ -99,7 +99,7 @@ namespace stick.role
                 var pos = base.transform.position;
                 // The drop-off point keeps the miner's z and uses x = -31 for the left king and
                 // +31 for the right.
-                pos.x = _king.isLeft ? -31f : 31f;
+                pos.x = _king.isLeft ? -putGoldLine : putGoldLine;
                 var dir = pos - base.transform.position;
                 dir.y = 0f;
                 if (Vector3.Dot(dir.normalized, transform.forward) < 0.96f)

@@ -222,7 +222,7 @@ namespace stick.role {
 				// Hits only the opposite side's layer, picked by which side this wizard's king is
 				// on.
 				Collider[] cols = Physics.OverlapSphere(pos, 2f, 1<<(LayerMask.NameToLayer(tag)));
-				Debuff debuff = BuffFactory.buildDebuff(DebuffType.Stun, DamageType.Magic, 0, 20);
+				Debuff debuff = BuffFactory.buildDebuff(DebuffType.Stun, DamageType.Magic, 0, BuffFactory.DefaultTime);
 				debuff.serial_number = SerializationId;
 				List<Debuff> debuffs = new List<Debuff>(); debuffs.Add(debuff);
 				List<Vector3> poslist = new List<Vector3>(); poslist.Add(pos);

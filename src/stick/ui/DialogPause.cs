@@ -47,10 +47,10 @@ namespace stick.ui {
 			if (type == "effect") {
 				bool bChecked = _toggleEffect.isOn;
 				// On means a fixed 0.8 volume, not the volume in use before it was turned off.
-				_audioManager.EffectVolume = bChecked ? 0.8f : 0;
+				_audioManager.EffectVolume = bChecked ? AudioManager.defaultVolume : 0;
 			} else if (type == "music") {
 				bool bChecked = _toggleMusic.isOn;
-				_audioManager.MusicVolume = bChecked ? 0.8f : 0;
+				_audioManager.MusicVolume = bChecked ? AudioManager.defaultVolume : 0;
 			} else {
 
 			}

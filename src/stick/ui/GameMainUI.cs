@@ -621,11 +621,11 @@ namespace stick.ui
             {
                 // Music on means muted here, so on gives 0 and off gives 0.8. For effects, on
                 // gives 0.8.
-                audioManager.MusicVolume = _toggleMusic.isOn ? 0.0f : 0.8f;
+                audioManager.MusicVolume = _toggleMusic.isOn ? 0.0f : AudioManager.defaultVolume;
             }
             else //  effect
             {
-                audioManager.EffectVolume = _toggleEffect.isOn ? 0.8f : 0.0f;
+                audioManager.EffectVolume = _toggleEffect.isOn ? AudioManager.defaultVolume : 0.0f;
             }
         }
     }

@@ -179,7 +179,7 @@ namespace stick.ui
 
             string prompt = string.Empty;
             // Ids 0 to 7 are the PropType values, so they can be cast straight to PropType.
-            if (0 <= index && index < 8)
+            if (0 <= index && index < (int)PropType.Count)
             {
                 Server.getInstance().updateProp((PropType)index, propCnt);
                 prompt = string.Format("恭喜你获得{0}道具{1}个！！！", XMLConfigure.getInstance().getPropByType((PropType)index).name, propCnt);

@@ -70,11 +70,11 @@ namespace stick.ui
             // Row step for the second row: the height left after margins and one 368-tall cell.
             float dlty = (height - up * 2 - 368) / 1.0f;
 
-            _btns = new Transform[8];
-            _propItems = new PropItem[8];
+            _btns = new Transform[(int)PropType.Count];
+            _propItems = new PropItem[(int)PropType.Count];
 
             // init content item
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < (int)PropType.Count; ++i)
             {
                 // init prop data
                 PropItem item = XMLConfigure.getInstance().getPropByType((PropType)i);
@@ -88,7 +88,7 @@ namespace stick.ui
                 btn.Find("text_name").GetComponent<Text>().text = item.name;
                 btn.Find("text_price").GetComponent<Text>().text = item.price.ToString();
                 Transform flag = btn.Find("flag");
-                for (int j = 0; j < 8; ++j)
+                for (int j = 0; j < (int)PropType.Count; ++j)
                 {
                     flag.Find("flag_" + j).gameObject.SetActive(i == j);
                 }

@@ -22,7 +22,7 @@ namespace stick.utils
             }
             else
             {
-                _audioSource.volume = 0.8f;
+                _audioSource.volume = AudioManager.defaultVolume;
                 // Registration is retried because the AudioManager object may not exist yet when
                 // this starts.
                 StartCoroutine(coroutine_addToManager());
