@@ -33,8 +33,8 @@ public class RayTest : MonoBehaviour {
         //使用RayCast()来拾取
         RaycastHit hit;
         // Unbounded distance; hit is only filled in when the call returns true.
-        bool hit2 = Physics.Raycast(transform.position, -Vector3.up, out hit);
-        if (hit2)
+        bool isHit = Physics.Raycast(transform.position, -Vector3.up, out hit);
+        if (isHit)
         {
             Debug.Log("碰撞");
             Debug.Log("距离：" + hit.distance);
@@ -53,14 +53,14 @@ public class RayTest : MonoBehaviour {
             RaycastHit hit1 = allHit[i];
             Debug.Log("被碰撞的物体是:" + hit1.collider.gameObject.name);
         }
-        RaycastHit hit3;
-        bool hitInfo = Physics.Raycast(transform.position, transform.up, out hit3, 10000f, 1 << LayerMask.NameToLayer("Enemy"));
+        RaycastHit upHitInfo;
+        bool upHit = Physics.Raycast(transform.position, transform.up, out upHitInfo, 10000f, 1 << LayerMask.NameToLayer("Enemy"));
         Debug.DrawRay(transform.position, transform.up * 10000f, Color.red);
-        if (hitInfo)
+        if (upHit)
         {
             Debug.Log("发生了碰撞");
-            Debug.Log("距离是: " + hit3.distance);
-            Debug.Log("被碰撞的物体是:" + hit3.collider.gameObject.name);
+            Debug.Log("距离是: " + upHitInfo.distance);
+            Debug.Log("被碰撞的物体是:" + upHitInfo.collider.gameObject.name);
         }
 
 

@@ -7,10 +7,10 @@ public class RotationTest : MonoBehaviour {
 	public Transform _aim;
 	void Start () {
 		Vector3 dir = _aim.position - transform.position;
-		Vector3 tmp = dir.normalized;
-		Debug.Log(Vector3.Dot(tmp, transform.forward));
-		Debug.Log(Vector3.Dot(transform.forward, tmp));
-		Debug.Log(Vector3.Dot(tmp, tmp));
+		Vector3 aimDir = dir.normalized;
+		Debug.Log(Vector3.Dot(aimDir, transform.forward));
+		Debug.Log(Vector3.Dot(transform.forward, aimDir));
+		Debug.Log(Vector3.Dot(aimDir, aimDir));
 		Debug.Log(Vector3.Dot(transform.forward, transform.up));
 	}
 	

@@ -329,15 +329,15 @@ namespace stick
             // deactivated.
             if (null != level && level.statueType == -1)
             {
-                List<GameObject> _goldMines = new List<GameObject>();
+                List<GameObject> keptMines = new List<GameObject>();
                 foreach (var goldMine in goldMines)
                 {
                     if (goldMine.transform.position.x < 0)
-                        _goldMines.Add(goldMine);
+                        keptMines.Add(goldMine);
                     else
                         goldMine.SetActive(false);
                 }
-                goldMines = _goldMines.ToArray();
+                goldMines = keptMines.ToArray();
             }
             // Orders the mines by x: ascending for the left side and descending for the right
             // side. Index 0 is the mine the miner assignments fill first.
@@ -384,21 +384,21 @@ namespace stick
             {
                 _ui.updateGold();
             }
-            ParticleSystem timer = null;
+            ParticleSystem goldEffect = null;
             // The front effect is reused only while it is idle. Otherwise a new one is created and
             // queued behind it. The front is never rotated to the back, so the pool grows whenever
             // the front is still playing.
             if (!_goldEffects.empty() && !_goldEffects.front().isPlaying)
             {
-                timer = _goldEffects.front();
+                goldEffect = _goldEffects.front();
             }
             else
             {
-                timer = GameObject.Instantiate(prefabGoldEffect, this.transform.parent).GetComponent<ParticleSystem>();
-                _goldEffects.enqueue(timer);
+                goldEffect = GameObject.Instantiate(prefabGoldEffect, this.transform.parent).GetComponent<ParticleSystem>();
+                _goldEffects.enqueue(goldEffect);
             }
-            timer.transform.position = pos;
-            timer.Play();
+            goldEffect.transform.position = pos;
+            goldEffect.Play();
             GetComponent<AudioClient>().playEffect("musics/effect_miner_put");
             blood_strip.showGold(gold);
         }
@@ -414,11 +414,11 @@ namespace stick
             {
                 Vector3 pos;
                 pos.y = 0;
-                foreach (var cell in _soliders[RoleType.Archer_Castle])
+                foreach (var archer in _soliders[RoleType.Archer_Castle])
                 {
                     pos.x = defenseLine;
-                    pos.z = cell.transform.position.z;
-                    cell.MoveTo(pos);
+                    pos.z = archer.transform.position.z;
+                    archer.MoveTo(pos);
                 }
             }
         }
@@ -763,21 +763,21 @@ namespace stick
                                 cur.Attack(firstAim);
                             else
                             {
-                                int frontBow = row - 1;
-                                while (frontBow >= 0)
+                                int frontMelee = row - 1;
+                                while (frontMelee >= 0)
                                 {
-                                    var frontType = _sortedSoliders[col][frontBow]._role_type;
+                                    var frontType = _sortedSoliders[col][frontMelee]._role_type;
                                     if (RoleType.Archer != frontType && RoleType.Wizard != frontType)
                                         break;
-                                    frontBow--;
+                                    frontMelee--;
                                 }
-                                if (frontBow < 0)
+                                if (frontMelee < 0)
                                 {
                                     cur.Attack(firstAim);
                                 }
                                 else
                                 {
-                                    cur.FollowAttack(_sortedSoliders[col][frontBow].transform);
+                                    cur.FollowAttack(_sortedSoliders[col][frontMelee].transform);
                                 }
                             }
                         }
@@ -812,21 +812,21 @@ namespace stick
                         else
                         {
                             // 跟踪列中前方第一个非弓箭手、非巫师的单位
-                            int frontBow = row - 1;
-                            while (frontBow >= 0)
+                            int frontMelee = row - 1;
+                            while (frontMelee >= 0)
                             {
-                                var frontType = _sortedSoliders[col][frontBow]._role_type;
+                                var frontType = _sortedSoliders[col][frontMelee]._role_type;
                                 if (RoleType.Archer != frontType && RoleType.Wizard != frontType)
                                     break;
-                                frontBow--;
+                                frontMelee--;
                             }
-                            if (frontBow < 0)
+                            if (frontMelee < 0)
                             {
                                 cur.Attack(firstAim);
                             }
                             else
                             {
-                                cur.FollowAttack(_sortedSoliders[col][frontBow].transform);
+                                cur.FollowAttack(_sortedSoliders[col][frontMelee].transform);
                             }
                         }
                     }
@@ -876,14 +876,14 @@ namespace stick
             if (System.Math.Abs(enemyTrans.position.x - guard) < 35)
             {
                 // 每个方向尽量都要保持有单位，除非距离实在处理不到
-                int __statues_count = (SoliderCount + 3 - 1) / 3;
-                if (__statues_count <= 0)
-                    __statues_count = 1;
-                if (__statues_count > _IntervalGold)
-                    __statues_count = _IntervalGold;
+                int castleArcherCount = (SoliderCount + 3 - 1) / 3;
+                if (castleArcherCount <= 0)
+                    castleArcherCount = 1;
+                if (castleArcherCount > _IntervalGold)
+                    castleArcherCount = _IntervalGold;
 
                 var castleArchers = _soliders[RoleType.Archer_Castle];
-                int diff = __statues_count - castleArchers.Count;
+                int diff = castleArcherCount - castleArchers.Count;
                 if (diff > 0)
                 {
                     for (; diff > 0; diff--)

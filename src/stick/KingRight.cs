@@ -137,16 +137,16 @@ namespace stick
                 if (enemyKing != null && !usedReinforcement && enemyKing._currInstruction == Instruction.Attack && enemyKing.SoliderCount - SoliderCount > 6 && CurrHP < TotalHP / 2f)
                 {
                     usedReinforcement = true;
-                    List<RoleType> tmpRolceTypes = new List<RoleType>();
+                    List<RoleType> tmpRoleTypes = new List<RoleType>();
                     foreach (var tmpSpawn in reinforcement)
                     {
                         for (int i = 0; i < tmpSpawn.count; i++)
                         {
-                            tmpRolceTypes.Add(tmpSpawn.type);
+                            tmpRoleTypes.Add(tmpSpawn.type);
                         }
                     }
                     // Spawned 0.2 s apart rather than all in one frame.
-                    StartCoroutine(intervalAddSolider(tmpRolceTypes.ToArray()));
+                    StartCoroutine(intervalAddSolider(tmpRoleTypes.ToArray()));
                 }
 
 
@@ -156,11 +156,11 @@ namespace stick
                     find = false;
                     for (int i = 0; i < _strategyInfo[0].Length; i++)
                     {
-                        var role = _strategyInfo[0][i].type;
+                        var roleType = _strategyInfo[0][i].type;
                         int count = _strategyInfo[0][i].count;
                         while (count-- > 0)
                         {
-                            addSoliderToKing(role, false);
+                            addSoliderToKing(roleType, false);
                         }
                     }
                     // Stage 0 runs once; find is false so attack does not start on the same frame.

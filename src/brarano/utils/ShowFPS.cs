@@ -13,7 +13,7 @@ namespace brarano.utils
 
 
         private float _lastTime;
-        private int _iFrams;
+        private int _frameCount;
         private float _currFPS;
 
         // Use this for initialization
@@ -26,7 +26,7 @@ namespace brarano.utils
             _textStyle.normal.textColor = new Color(0.5f, 0.2f, 0.4f);
 
             _lastTime = Time.realtimeSinceStartup;
-            _iFrams = 0;
+            _frameCount = 0;
             // Shown until the first window ends.
             _currFPS = 60.0f;
         }
@@ -39,14 +39,14 @@ namespace brarano.utils
         // Update is called once per frame
         void Update()
         {
-            _iFrams++;
+            _frameCount++;
             // 更新时间间隔
             if (Time.realtimeSinceStartup > _lastTime + _intervalUpdate)
             {
                 // E.g. 13 frames in 0.21 s gives about 61.9 FPS; real time is used, so timeScale
                 // does not affect it.
-                _currFPS = _iFrams / (Time.realtimeSinceStartup - _lastTime);
-                _iFrams = 0;
+                _currFPS = _frameCount / (Time.realtimeSinceStartup - _lastTime);
+                _frameCount = 0;
                 _lastTime = Time.realtimeSinceStartup;
             }
         }

@@ -22,8 +22,8 @@ namespace stick.dao
         Dictionary<RoleType, List<upgrade_info>> _skill_info_dic;
         Dictionary<RoleType, RoleBaseInfo> _role_info_dic;
         List<IUpdateMoney> observers = new List<IUpdateMoney>();
-        List<IUpdateMoney> observesRemove = new List<IUpdateMoney>();
-        List<IUpdateMoney> observesAdd = new List<IUpdateMoney>();
+        List<IUpdateMoney> observersRemove = new List<IUpdateMoney>();
+        List<IUpdateMoney> observersAdd = new List<IUpdateMoney>();
 
         private Server()
         {
@@ -82,15 +82,15 @@ namespace stick.dao
         /// </summary>
         public void distrubute(string uuid = "")
         {
-            foreach (IUpdateMoney element in observesRemove)
+            foreach (IUpdateMoney element in observersRemove)
             {
                 // Removals run before additions, so an item both removed and added in one batch
                 // stays registered.
                 observers.Remove(element);
             }
-            observers.AddRange(observesAdd);
-            observesRemove.Clear();
-            observesAdd.Clear();
+            observers.AddRange(observersAdd);
+            observersRemove.Clear();
+            observersAdd.Clear();
 
             foreach (IUpdateMoney observer in observers)
             {
@@ -106,12 +106,12 @@ namespace stick.dao
         public void addObserver(IUpdateMoney item)
         {
             // Queued until the next distrubute call.
-            observesAdd.Add(item);
+            observersAdd.Add(item);
         }
 
         public void removeObserver(IUpdateMoney item)
         {
-            observesRemove.Add(item);
+            observersRemove.Add(item);
         }
 
         #region 初始化数据

@@ -124,10 +124,10 @@ namespace stick.role
         /// <summary>
         /// Each pop-up lives 0.4 s.
         /// </summary>
-        IEnumerator delay_to_remove_blood_number(GameObject gameObject)
+        IEnumerator delay_to_remove_blood_number(GameObject popup)
         {
             yield return new WaitForSeconds(0.4f);
-            GameObject.Destroy(gameObject);
+            GameObject.Destroy(popup);
             yield return null;
         }
 

@@ -15,8 +15,8 @@ namespace stick.role
         Transform foot_right;                       //右脚
         Transform shoulder_left;                    //左肩
         Transform shoulder_right;                   //右肩
-        Transform wirst_left;                       //左小臂
-        Transform wirst_right;                      //右小臂
+        Transform forearm_left;                     //左小臂
+        Transform forearm_right;                    //右小臂
         Transform head;                             //头
         Transform belt;                             //腰带       
         Transform hand_left;                        //左手            
@@ -61,8 +61,8 @@ namespace stick.role
             bodyLevel = level;
             if (_isLoaded)
             {
-                setChild(wirst_left, level);
-                setChild(wirst_right, level);
+                setChild(forearm_left, level);
+                setChild(forearm_right, level);
                 setChild(foot_left, level);
                 setChild(foot_right, level);
                 setChild(shoulder_left, level);
@@ -134,39 +134,39 @@ namespace stick.role
             // Wizard_son ignores the level and only turns on the son node.
             if (type == RoleType.Wizard_son)
             {
-                Transform ttr = root.Find("son");
-                if (null != ttr)
-                    ttr.gameObject.SetActive(true);
+                Transform son = root.Find("son");
+                if (null != son)
+                    son.gameObject.SetActive(true);
                 return;
             }
             else if (type == RoleType.Swordsman)
             {
-                bool isExist = false;
+                bool isEarlyLevel = false;
                 // Swordsman reads saved progress each call; while currLevel is 2 or less it uses
                 // the 0_level_ variants, otherwise the normal ones.
                 int pid = GameTmpConfigure.getInstance().getSelectedProgress();
                 game_progress progressInfo = Server.getInstance().getGameProgress(pid);
                 // With no progress record the normal level_ models are used.
                 if (progressInfo != null)
-                    isExist = progressInfo.currLevel <= 2;
+                    isEarlyLevel = progressInfo.currLevel <= 2;
                 Transform cooperate1 = root.Find("0_level_1");
                 Transform cooperate2 = root.Find("0_level_2");
                 Transform cooperate3 = root.Find("0_level_3");
                 if (cooperate1)
-                    cooperate1.gameObject.SetActive(level == Level.Level1 && isExist);
+                    cooperate1.gameObject.SetActive(level == Level.Level1 && isEarlyLevel);
                 if (cooperate2)
-                    cooperate2.gameObject.SetActive(level == Level.Level2 && isExist);
+                    cooperate2.gameObject.SetActive(level == Level.Level2 && isEarlyLevel);
                 if (cooperate3)
-                    cooperate3.gameObject.SetActive(level == Level.Level3 && isExist);
+                    cooperate3.gameObject.SetActive(level == Level.Level3 && isEarlyLevel);
                 Transform tr1 = root.Find("level_1");
                 Transform tr2 = root.Find("level_2");
                 Transform tr3 = root.Find("level_3");
                 if (tr1)
-                    tr1.gameObject.SetActive(level == Level.Level1 && !isExist);
+                    tr1.gameObject.SetActive(level == Level.Level1 && !isEarlyLevel);
                 if (tr2)
-                    tr2.gameObject.SetActive(level == Level.Level2 && !isExist);
+                    tr2.gameObject.SetActive(level == Level.Level2 && !isEarlyLevel);
                 if (tr3)
-                    tr3.gameObject.SetActive(level == Level.Level3 && !isExist);
+                    tr3.gameObject.SetActive(level == Level.Level3 && !isEarlyLevel);
             }
             else
             {
@@ -186,8 +186,8 @@ namespace stick.role
         void initPosition()
         {
             // Bones are found by exact name; a rig with other names throws here.
-            Transform bip001 = transform.Find("Bip002");
-            Transform pelvis = bip001.Find("Bip002 Pelvis");
+            Transform bip002 = transform.Find("Bip002");
+            Transform pelvis = bip002.Find("Bip002 Pelvis");
             Transform spine = pelvis.Find("Bip002 Spine");
             foot_left = spine.Find("Bip002 L Thigh").Find("Bip002 L Calf");
             foot_right = spine.Find("Bip002 R Thigh").Find("Bip002 R Calf");
@@ -198,10 +198,10 @@ namespace stick.role
             head = neck.Find("Bip002 Head");
             shoulder_left = neck.Find("Bip002 L Clavicle");
             shoulder_right = neck.Find("Bip002 R Clavicle");
-            wirst_left = shoulder_left.Find("Bip002 L UpperArm").Find("Bip002 L Forearm");
-            wirst_right = shoulder_right.Find("Bip002 R UpperArm").Find("Bip002 R Forearm");
-            hand_left = wirst_left.Find("Bip002 L Hand");
-            hand_right = wirst_right.Find("Bip002 R Hand");
+            forearm_left = shoulder_left.Find("Bip002 L UpperArm").Find("Bip002 L Forearm");
+            forearm_right = shoulder_right.Find("Bip002 R UpperArm").Find("Bip002 R Forearm");
+            hand_left = forearm_left.Find("Bip002 L Hand");
+            hand_right = forearm_right.Find("Bip002 R Hand");
         }
     }
 }

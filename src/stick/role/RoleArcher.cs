@@ -106,9 +106,9 @@ namespace stick.role{
         }
         #region Archer动画部分改变
 
-        private void change_common_status(EArcherStatus act_sttaus)
+        private void change_common_status(EArcherStatus act_status)
         {
-            if (EArcherStatus.Run == act_sttaus || EArcherStatus.Idle == act_sttaus)
+            if (EArcherStatus.Run == act_status || EArcherStatus.Idle == act_status)
             {
                 // Layer 1 holds the attack animation. It is turned off while running or idle.
                 _animation.SetLayerWeight(1, 0);
@@ -117,14 +117,14 @@ namespace stick.role{
             {
                 _animation.SetLayerWeight(1, 1);//普通攻击动画播放由标志位控制
             }
-            _animation.SetBool("idle", EArcherStatus.Idle == act_sttaus || EArcherStatus.StandAttack == act_sttaus);            
-            _animation.SetBool("walk", EArcherStatus.WalkAttack == act_sttaus);            
-            _animation.SetBool("run",EArcherStatus.Run == act_sttaus);
-            if(act_sttaus == EArcherStatus.Run)
+            _animation.SetBool("idle", EArcherStatus.Idle == act_status || EArcherStatus.StandAttack == act_status);            
+            _animation.SetBool("walk", EArcherStatus.WalkAttack == act_status);            
+            _animation.SetBool("run",EArcherStatus.Run == act_status);
+            if(act_status == EArcherStatus.Run)
             {
                 _animation.Play("run");
             }
-            if(act_sttaus == EArcherStatus.WalkAttack)
+            if(act_status == EArcherStatus.WalkAttack)
             {
                 _animation.Play("walk",0);
             }
@@ -159,12 +159,12 @@ namespace stick.role{
             Vector3 offset = _aim.position - transform.position;
             offset.y = 0;
             float _sqrDistance = offset.sqrMagnitude;
-            bool attackCoolTime = true;
+            bool isFacingAim = true;
             // Turning is needed when the facing differs by more than about 16 degrees (a dot
             // product under 0.96). No attack starts while turning.
             if (Vector3.Dot(offset.normalized, transform.forward) < 0.96f)
             {//转身动作
-                attackCoolTime = false;
+                isFacingAim = false;
                 Quaternion lookDir = Quaternion.LookRotation(offset);
                 transform.rotation = Quaternion.Slerp(transform.rotation, lookDir, rotationSlerpInterval);
             }
@@ -183,13 +183,13 @@ namespace stick.role{
                 {
                     if (Math.Abs(transform.position.z - attack_pos.z) <= half_z_stand)
                     {
-                        bool isThereHaveOccupied = false;//this position in and occupired by other role
+                        bool isOccupied = false;//this position is occupied by another role
                         int try_count = 10;//最多尝试的位置点10个                            
                         // Picks a random point on a 0.2 grid around the attack position until the
                         // point is inside the box and free, with at most 9 tries. If every try
                         // fails, the last candidate is used.
                         while ((Math.Abs(_stand_pos.x - attack_pos.x) > half_x_stand || Math.Abs(_stand_pos.z - attack_pos.z) > half_z_stand
-                            || _stand_pos.y < 0 || isThereHaveOccupied) && --try_count > 0)
+                            || _stand_pos.y < 0 || isOccupied) && --try_count > 0)
                         {
                             _stand_pos.x = attack_pos.x - half_x_stand + interval_stand * _random.Next(0, 9);
                             _stand_pos.z = attack_pos.z - half_z_stand + interval_stand * _random.Next(0, 4);
@@ -210,7 +210,7 @@ namespace stick.role{
                                     ++other_occupied;
                                 }
                             }
-                            isThereHaveOccupied = other_occupied > 0;
+                            isOccupied = other_occupied > 0;
                         #endregion
                         }
                         final_dest = _stand_pos;//确认最终位置
@@ -231,7 +231,7 @@ namespace stick.role{
                 int animeHash = _animation.GetCurrentAnimatorStateInfo(1).shortNameHash;
                 // An attack starts only when the archer is facing the target, the cooldown has
                 // passed and no attack stage is already playing on layer 1.
-                if (attackCoolTime && _elapseAttack > AttackRate && animeHash != Animator.StringToHash("attack_stage_0")
+                if (isFacingAim && _elapseAttack > AttackRate && animeHash != Animator.StringToHash("attack_stage_0")
                     && animeHash != Animator.StringToHash("attack_stage_1") && animeHash != Animator.StringToHash("attack_stage_2"))
                 {
                     _animation.Play("attack_stage_0",1);

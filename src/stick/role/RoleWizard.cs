@@ -60,8 +60,8 @@ namespace stick.role {
 				Quaternion rotation = Quaternion.LookRotation(dir.normalized);
 				this.transform.rotation = Quaternion.Slerp(this.transform.rotation, rotation, rotationSlerpInterval);
 			}
-			float offset = dir.sqrMagnitude;
-			if (offset > _sqrArrive) {
+			float sqrDis = dir.sqrMagnitude;
+			if (sqrDis > _sqrArrive) {
 				_animation.SetBool("run", true);
 				_animation.Play("run");
 				// Beyond arrive range z is dropped before normalizing, so the long approach runs
@@ -69,7 +69,7 @@ namespace stick.role {
 				dir.z = 0;
 				MoveDir = dir.normalized;
 				_character.SimpleMove(MoveDir * MoveSpeed);
-			} else if (_sqrAttack < offset && offset <= _sqrArrive) {
+			} else if (_sqrAttack < sqrDis && sqrDis <= _sqrArrive) {
 				_animation.SetBool("run", true);
 				_animation.Play("run");
 				MoveDir = dir.normalized;
@@ -218,10 +218,10 @@ namespace stick.role {
 				particleSystem.Play();
 
 				// 对敌兵进行硬直debuff
-				string tag = _king.isLeft ? "Enemy" : "Mine";
+				string layerName = _king.isLeft ? "Enemy" : "Mine";
 				// Hits only the opposite side's layer, picked by which side this wizard's king is
 				// on.
-				Collider[] cols = Physics.OverlapSphere(pos, 2f, 1<<(LayerMask.NameToLayer(tag)));
+				Collider[] cols = Physics.OverlapSphere(pos, 2f, 1<<(LayerMask.NameToLayer(layerName)));
 				Debuff debuff = BuffFactory.buildDebuff(DebuffType.Stun, DamageType.Magic, 0, BuffFactory.DefaultTime);
 				debuff.serial_number = SerializationId;
 				List<Debuff> debuffs = new List<Debuff>(); debuffs.Add(debuff);

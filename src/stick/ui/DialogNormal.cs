@@ -6,7 +6,7 @@ using stick.utils;
 
 namespace stick.ui {
 	public class DialogNormal : IDialog {
-		private bool _has_setted;
+		private bool _initComplete;
 		private Text text_prompt;
 		private Button btn_ok, btn_cancel;
 		private string _str_prompt;
@@ -14,7 +14,7 @@ namespace stick.ui {
 		private AudioClient _audioClient;
 		void Start () {
 			// Init UI
-			_has_setted = false;
+			_initComplete = false;
 			GameObject obj = GameObject.FindGameObjectWithTag("uiAudio");
 			if (obj) {
 				_audioClient = obj.GetComponent<AudioClient> ();
@@ -36,7 +36,7 @@ namespace stick.ui {
 			btn_cancel.onClick.AddListener (() => {
 				onBtnClick(EDialogEvent.Cancel);
 			});
-			_has_setted = true;
+			_initComplete = true;
 		}
 		public void showDialog(string str="", bool can_select=true, string str_ok="确定", string str_cancel="取消") {
 			this.gameObject.SetActive (true);
@@ -49,7 +49,7 @@ namespace stick.ui {
 		/// </summary>
 		IEnumerator setText(bool can_select, string str_ok, string str_cancel) {
 			while (true) {
-				if (_has_setted) {
+				if (_initComplete) {
 					
 					btn_ok.gameObject.SetActive (true);
 					btn_ok.transform.Find ("Text").GetComponent<Text> ().text = str_ok;

@@ -52,9 +52,9 @@ namespace stick.ui {
 				onBtnClick (EDialogEvent.ShopRequest);
 			});
 
-			GameObject tmp = GameObject.FindGameObjectWithTag ("AdverManager");
-			if(null!=tmp){
-				adManager = tmp.GetComponent<AdverManager>();
+			GameObject adObj = GameObject.FindGameObjectWithTag ("AdverManager");
+			if(null!=adObj){
+				adManager = adObj.GetComponent<AdverManager>();
 			}
 
 

@@ -92,7 +92,7 @@ namespace stick.ui
             game_items = new List<GameObject>();
             // The three panels are wired before the help and sign-in panels are looked up. The
             // button callbacks only use those panels when clicked, so this order is fine.
-            initLoginUI();
+            initMainUI();
             initSelectUI();
             initGameProgressUI();
 
@@ -147,7 +147,7 @@ namespace stick.ui
         }
 
 
-       private void initLoginUI()
+       private void initMainUI()
        {
            Button btnStart   = panel_main.transform.Find("btnStart").GetComponent<Button>();
 
@@ -250,12 +250,12 @@ namespace stick.ui
 
         private void initGameProgressUI()
         {
-            List<game_progress> l_gp = Server.getInstance()
+            List<game_progress> progressList = Server.getInstance()
                                              .getAllGameProgress();
 
             // This count is captured once at start. The return button below keeps using it even
             // after a save is deleted or created.
-            int    progress_count =  l_gp.Count;
+            int    progress_count =  progressList.Count;
 
             // get panel_create
             Transform panel_create = panel_progress.transform.Find("panel_create");
@@ -292,11 +292,11 @@ namespace stick.ui
                 btn.onClick.AddListener(() => {
                     // A new save always starts at level 0 with the chosen difficulty. The id it
                     // returns becomes the selected save before the map scene loads.
-                    int app_id = Server.getInstance()
+                    int progressId = Server.getInstance()
                                        .addGameProgress(0, difficult);
 
                     GameTmpConfigure.getInstance()
-                                    .setSelectedProgress(app_id);
+                                    .setSelectedProgress(progressId);
                     changeScene(NextScene.MapScene);
                 });
             }
@@ -388,10 +388,10 @@ namespace stick.ui
                     {
                         // Stored levels are zero based. The number shown to the player is one
                         // based.
-                        int    currLevel   = l_gp[i].currLevel + 1;
+                        int    currLevel   = progressList[i].currLevel + 1;
                         // The save id is copied out so the closures below refer to this slot's
                         // save.
-                        int    progress_id = l_gp[i].id;
+                        int    progress_id = progressList[i].id;
 
                         for (int j = 0; j < 4; j ++)
                         {
@@ -401,24 +401,24 @@ namespace stick.ui
                         }
 
                         // Any difficulty other than 0 or 1 is shown as crazy.
-                        if (0 == l_gp[i].difficult)
+                        if (0 == progressList[i].difficult)
                         {
-                            text_time.text = "简单(" + l_gp[i].time + ")";
+                            text_time.text = "简单(" + progressList[i].time + ")";
                         }
-                        else if (1 == l_gp[i].difficult)
+                        else if (1 == progressList[i].difficult)
                         {
-                            text_time.text = "困难(" + l_gp[i].time + ")";
+                            text_time.text = "困难(" + progressList[i].time + ")";
                         }
                         else
                         {
-                            text_time.text = "疯狂(" + l_gp[i].time + ")";
+                            text_time.text = "疯狂(" + progressList[i].time + ")";
                         }
 
                         for (int j = 0; j < 4; j ++)
                         {
                             panel_flag.Find("flag_" + j)
                                       .gameObject
-                                      .SetActive((l_gp[i].difficult == j));
+                                      .SetActive((progressList[i].difficult == j));
                         }
 
                         // 最后通关之后会 + 1
@@ -430,7 +430,7 @@ namespace stick.ui
                         }
                         else
                         {
-                            text_status.text = "第" + (l_gp[i].currLevel + 1) + "关";
+                            text_status.text = "第" + (progressList[i].currLevel + 1) + "关";
                             text_context.text = "继续游戏";
                         }
 

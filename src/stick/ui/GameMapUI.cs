@@ -94,8 +94,8 @@ namespace stick.ui
         private void OnEnable()
         {
             text_diamond.text = Server.getInstance().getDiamond().ToString();
-            int progress = GameTmpConfigure.getInstance().getSelectedProgress();
-            text_upgrade.text   = Server.getInstance().getGameProgress(progress).upgradePoint.ToString();
+            int progressId = GameTmpConfigure.getInstance().getSelectedProgress();
+            text_upgrade.text   = Server.getInstance().getGameProgress(progressId).upgradePoint.ToString();
         }
 
         private void initMapUI()

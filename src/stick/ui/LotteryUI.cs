@@ -18,7 +18,7 @@ namespace stick.ui
     {
         [SerializeField]
         GameObject prefabDialog;
-        GameObject instanteDialog;
+        GameObject instanceDialog;
 
         const string LotteryKey = "lotteryInfo";
         const string LotteryType = "lotteryType";
@@ -193,12 +193,12 @@ namespace stick.ui
                 Server.getInstance().updateDiamond(propCnt);
                 prompt = "恭喜你获得" + propCnt + "个钻石！！！";
             }
-            if (null == instanteDialog)
+            if (null == instanceDialog)
             {
                 // The dialog is created once and reused on later spins.
-                instanteDialog = Instantiate(prefabDialog, this.transform);
+                instanceDialog = Instantiate(prefabDialog, this.transform);
             }
-            instanteDialog.GetComponent<DialogNormal>().showDialog(prompt, false);
+            instanceDialog.GetComponent<DialogNormal>().showDialog(prompt, false);
             btnReturn.interactable = true;
             yield return null;
         }

@@ -151,16 +151,16 @@ namespace stick.ui
             _btnSign.interactable = _canSign;
             _textSignBtn.text = _canSign ? "签到" : "已签到";
 
-            int signedIndex = 0;
+            int selectedIndex = 0;
             if (_canSign)
             {
-                signedIndex = _dateTimes.Count;
+                selectedIndex = _dateTimes.Count;
             }
             else
             {
                 // When the player has already signed in today, the last signed day stays
                 // highlighted.
-                signedIndex = _dateTimes.Count > 0 ? _dateTimes.Count - 1 : 0;
+                selectedIndex = _dateTimes.Count > 0 ? _dateTimes.Count - 1 : 0;
             }
 
             for (int i = 0; i < _signed.Length; ++i)
@@ -168,11 +168,11 @@ namespace stick.ui
                 _signItems[i].transform.Find("sign_flag").gameObject.SetActive(_signed[i]);
                 if (i == (SignDays - 1))
                 {
-                    _signItems[i].sprite = signedIndex == i ? _spriteFinalSelected : _spriteFinalNormal;
+                    _signItems[i].sprite = selectedIndex == i ? _spriteFinalSelected : _spriteFinalNormal;
                 }
                 else
                 {
-                    _signItems[i].sprite = signedIndex == i ? _spriteSelected : _spriteNormal;
+                    _signItems[i].sprite = selectedIndex == i ? _spriteSelected : _spriteNormal;
                 }
             }
         }

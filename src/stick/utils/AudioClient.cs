@@ -53,8 +53,8 @@ namespace stick.utils
         /// </summary>
         IEnumerator coroutine_addToManager()
         {
-            int waitFrams = 10; // 10帧
-            while (waitFrams-- > 0)
+            int tries = 10; // 10次
+            while (tries-- > 0)
             {
                 var mObj = GameObject.FindGameObjectWithTag("AudioManager");
                 if (null != mObj)

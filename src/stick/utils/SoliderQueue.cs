@@ -23,10 +23,10 @@ namespace stick.utils
         private struct Pos
         {
             public int row, col;
-            public Pos(int arg1 = -1, int arg2 = -1)
+            public Pos(int row = -1, int col = -1)
             {
-                row = arg1;
-                col = arg2;
+                this.row = row;
+                this.col = col;
             }
         }
 

@@ -98,7 +98,7 @@ namespace stick.weapon
         private float theta;//俯仰角
         private float vx0;//初始速度水平方向
         private float vy0;//初始速度竖直方向
-        private float startTime;//飞行开始时间
+        private float flyTime;//飞行时间
         private Vector3 startPos;
 
         public WeaponArrow()
@@ -149,7 +149,7 @@ namespace stick.weapon
             vy0 = flySpeed * (float)Math.Sin(theta);
 
             transform.localRotation = new Quaternion(0, 0, -1, theta + Mathf.PI);
-            startTime = 0;
+            flyTime = 0;
             startPos = this.transform.position;
 
         }
@@ -167,14 +167,14 @@ namespace stick.weapon
                 isFly = false;
                 this.endFly(null);
             }
-            startTime += Time.deltaTime;
-            float xOffset = dir * vx0 * startTime;//偏移横坐标
-            float yOffset = vy0 * startTime - gravity / 2 * startTime * startTime;//偏移纵坐标
+            flyTime += Time.deltaTime;
+            float xOffset = dir * vx0 * flyTime;//偏移横坐标
+            float yOffset = vy0 * flyTime - gravity / 2 * flyTime * flyTime;//偏移纵坐标
             transform.position = new Vector3(startPos.x + xOffset, startPos.y + yOffset, startPos.z);//移动物体
             if (dir > 0)
-                transform.rotation = Quaternion.AngleAxis(-(float)(Math.Atan((vy0 - gravity * startTime) / (dir * vx0)) * 180 / Math.PI + 180), Vector3.back);//旋转角度
+                transform.rotation = Quaternion.AngleAxis(-(float)(Math.Atan((vy0 - gravity * flyTime) / (dir * vx0)) * 180 / Math.PI + 180), Vector3.back);//旋转角度
             else
-                transform.rotation = Quaternion.AngleAxis(-(float)(Math.Atan((vy0 - gravity * startTime) / (dir * vx0)) * 180 / Math.PI), Vector3.back);//旋转角度
+                transform.rotation = Quaternion.AngleAxis(-(float)(Math.Atan((vy0 - gravity * flyTime) / (dir * vx0)) * 180 / Math.PI), Vector3.back);//旋转角度
         }
     }
 
